@@ -1,0 +1,23 @@
+using System.Windows;
+
+namespace Jalmebex.Event
+{
+    /// <summary>
+    /// Carries what the mask should display and the actions attached to it.
+    /// </summary>
+    public class ShowMaskEventArgs : JalmebexEventArgs
+    {
+        public UIElement Content { get; internal set; }
+        public System.Action[] Actions { get; internal set; }
+
+        /// <summary>
+        /// Null or no actions give an empty array.
+        /// </summary>
+        public ShowMaskEventArgs(UIElement content, params System.Action[] actions)
+            : base(MaskEventControl.ShowMaskEvent)
+        {
+            Content = content;
+            Actions = actions;
+        }
+    }
+}

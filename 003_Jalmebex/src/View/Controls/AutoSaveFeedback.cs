@@ -1,0 +1,43 @@
+using System.Windows;
+using System.Windows.Controls;
+using Jalmebex.Util;
+using Jalmebex.Event;
+using ZenneLix;
+using System.Windows.Threading;
+using System;
+
+namespace Jalmebex.View.Controls
+{
+    public partial class AutoSaveFeedback : UserControl
+    {
+        private StateHandler<StateEventArgs> stateHandler;
+        private Localizer localizer = new Localizer();
+
+        public AutoSaveFeedback()
+        {
+            InitializeComponent();
+            stateHandler = new StateHandler<StateEventArgs>(this);
+            stateHandler.Add(StateCode.MODEL_SAVED, OnModelSaved);
+            // Only MODEL_SAVED is handled. It reveals the notice and stamps it.
+            StateEventControl.StateEvent += (s, e) => stateHandler.Execute(e);
+
+            localizer.PropertyChanged += (s, e) => {
+                // A language change re-formats the notice on the UI thread. UpdateText uses the
+                // current time, so the shown time moves to now.
+                this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(UpdateText));
+            };
+        }
+
+        private void OnModelSaved(StateEventArgs args)
+        {
+            Latest.Visibility = Visibility.Visible;
+            UpdateText();
+        }
+
+        private void UpdateText()
+        {
+            // The localized format string gets the time as argument {0}.
+            Latest.Text = string.Format(localizer["autosaveFeedback"], System.DateTime.Now);
+        }
+    }
+}

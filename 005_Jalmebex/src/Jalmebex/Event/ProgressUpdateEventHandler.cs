@@ -1,0 +1,4 @@
+namespace Jalmebex.Event
+{
+    public delegate void ProgressUpdateEventHandler<T>(object sender, ProgressUpdateEventArgs e);
+}
