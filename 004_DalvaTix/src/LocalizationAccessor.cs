@@ -135,7 +135,8 @@ namespace DalvaTix
         }
 
         /// <summary>
-        /// Tries the requested locale, then "en", then the single locale marked isDefault="true".
+        /// Tries the requested locale, then "en", then the requested language without its region,
+        /// then the single locale marked isDefault="true".
         /// FindDefaultLocaleElement throws if none or several are marked, so this loop ends or
         /// throws rather than spinning.
         /// </summary>
@@ -147,8 +148,7 @@ namespace DalvaTix
             // Retry with "en" locale
             if (localeElement == null)
             {
-                tmpLocale = "en";
-                localeElement = this.FindLocaleElement(tmpLocale);
+                localeElement = this.FindLocaleElement("en");
             }
 
             // While no locale found

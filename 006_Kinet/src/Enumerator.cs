@@ -55,7 +55,7 @@ namespace Kinet {
     public Stream<A> Range(A from, A to, long step) {
       var o = order.Compare(from, to);
       var t = this;
-      return o.IsEq() || (step > 0 && o.IsGt()) || (step < 0 && o.IsLt()) ? from.StreamValue() : Stream<A>.Cons(() => from, () => t.plus(from, step).Where((a) => !(o.IsLt() ? t.order.LessThan(to, a) : t.order.GreaterThan(to, a))).Select((a) => t.Range(a, to, step)).Join().ToStream);
+      return o.IsEq() || (step > 0 && o.IsGt()) || (step < 0 && o.IsLt()) ? from.StreamValue() : Stream<A>.Cons(() => from, () => t.plus(from, step).Where((a) => !(o.IsLt() ? t.order.LessThan(to, a) : t.order.GreaterThan(to, a))).Select((a) => t.Range(a, to, step)).ToStream.Join());
     }
 
     public Enumerator<A> SetMax(Option<A> max) {

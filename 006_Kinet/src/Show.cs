@@ -67,6 +67,20 @@ namespace Kinet {
       return Show<Tuple2<A, B>>.show(k => ('(' + As(k.a).Snoc(() => ',') + sb.As(k.b)).Snoc(() => ')'));
     }
 
+    /// Prints the shown value to the console, with no newline.
+    public void Print(A a) {
+      foreach (var c in As(a))
+        Console.Write(c);
+    }
+
+    /// Continues acc with the shown elements, separated by commas, and the closing bracket.
+    public Stream<char> IEnumerableShowC(System.Collections.Generic.IEnumerable<A> e, Stream<char> acc) {
+      var items = Stream<Stream<char>>.Empty;
+      foreach (var a in e.Reverse())
+        items = As(a) + items;
+      return acc + items.Intersperse(",".AsStream()).Join().Snoc(() => ']');
+    }
+
     /// Constructs a <code>Show</code> instance from the given function.
     public static Show<A> show(Func<A, Stream<char>> f) {
       return new Show<A>(f);

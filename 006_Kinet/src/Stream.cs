@@ -241,6 +241,16 @@ namespace Kinet {
     }
 
     /// <summary>
+    /// Folds this stream to the left. Every cell is forced.
+    /// </summary>
+    public B FoldLeft<B>(Func<B, A, B> f, B z) {
+      var b = z;
+      for (var s = this; s.IsNotEmpty; s = s.Tail)
+        b = f(b, s.Head);
+      return b;
+    }
+
+    /// <summary>
     /// Appends the given deferred stream to the end of this stream.
     /// </summary>
     public Stream<A> Append(Lazy<Stream<A>> x) {
