@@ -74,15 +74,15 @@ namespace Jalmebex
                 // ProvidedExtraData is only created for CHANGE_ID. OVERWRITE leaves it as it was.
                 this.ProvidedExtraData = new PatientMatchingExtraData();
                 this.ProvidedExtraData.NewPersonalIdForChangeId = this.txtChangeId.Text;
-                this.SelectedAction = ExternalPatientActionType.CHANGE_ID;
+                this.SelectedAction = ExternalPatientActionType.ChangeId;
             }
             else if (this.rbOverwrite.IsChecked == true)
             {
-                this.SelectedAction = ExternalPatientActionType.OVERWRITE;
+                this.SelectedAction = ExternalPatientActionType.Overwrite;
             }
 
             // This should be unreachable, but just in case..
-            if (this.SelectedAction == ExternalPatientActionType.NONE)
+            if (this.SelectedAction == ExternalPatientActionType.None)
             {
                 return;
             }
@@ -93,7 +93,7 @@ namespace Jalmebex
         {
             // Quit always reports ABORT, so callers can tell it apart from closing the window
             // another way.
-            this.SelectedAction = ExternalPatientActionType.ABORT;
+            this.SelectedAction = ExternalPatientActionType.Quit;
             this.Close();
         }
     }

@@ -51,8 +51,8 @@ public partial class MainWindow : Window
         stateHandler = new StateHandler<StateEventArgs>(this);
         stateHandler.Add(StateCode.TonometerConnected, OnTonometerConnected);
         stateHandler.Add(StateCode.TonometerDisconnected, OnTonometerDisconnected);
-        stateHandler.Add(StateCode.ShowLenderView, OnShowLenderView);
-        stateHandler.Add(StateCode.HideLenderView, OnHideLenderView);
+        stateHandler.Add(StateCode.StartBorrowingTabShowing, OnShowLenderView);
+        stateHandler.Add(StateCode.EndBorrowingTabShowing, OnHideLenderView);
         stateHandler.Add(StateCode.TonometerMeasurementsCopied, OnTonometerMeasurementsCopied);
         StateEventControl.StateEvent += (s, e) => stateHandler.Execute(e);
 
@@ -82,7 +82,7 @@ public partial class MainWindow : Window
 
             // Closing the dialog without a choice counts as closing the program. The return skips
             // the tonometer initialisation below.
-            if (wnd.SelectedAction == ExternalPatientActionType.CloseProgram || wnd.SelectedAction == ExternalPatientActionType.None)
+            if (wnd.SelectedAction == ExternalPatientActionType.Quit || wnd.SelectedAction == ExternalPatientActionType.None)
             {
                 Application.Current.Shutdown();
                 return;

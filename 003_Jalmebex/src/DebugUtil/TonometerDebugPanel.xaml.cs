@@ -105,7 +105,7 @@ public partial class TonometerDebugPanel : UserControl
         int eyePressure = Random.Next(0, 50);
         int eyePressure2 = Random.Next(1, 5);
 		Eye eye = rightEye ? Eye.Right : Eye.Left;
-		DeviceAttitude attitude = Random.Next(1,2) == 1 ? DeviceAttitude.Lence : DeviceAttitude.Button;
+		DeviceAttitude attitude = Random.Next(1,3) == 1 ? DeviceAttitude.Lence : DeviceAttitude.Button;
         measurements.Add(new TonometerMeasurement(id, Date, eye, eyePressure, eyePressure2, attitude));
         UpdateButtonTexts();
         rightEye = !rightEye;

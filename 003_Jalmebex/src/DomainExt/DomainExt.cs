@@ -1,6 +1,5 @@
 using System.ComponentModel;
 using Jalmebex.Util;
-using Jalmebex.Domain.Types;
 using ZenneLix;
 using Jalmebex.Domain;
 

@@ -25,13 +25,13 @@ namespace Jalmebex.DomainExt
         /// </summary>
         public static IDictionary<DeviceType, string> Devices = new Dictionary<DeviceType, string>()
         {
-            {DeviceType.UnknownDevice, localizer["unknown"]},
-            {DeviceType.Pro, "PRO"},
-            {DeviceType.One, "ONE"},
+            {DeviceType.None, localizer["unknown"]},
+            {DeviceType.JalmebexPro, "PRO"},
+            {DeviceType.JalmebexOne, "ONE"},
             {DeviceType.Jalmebex, "Jalmebex"},
             {DeviceType.Nct, "NCT"},
             {DeviceType.Gat, "GAT"},
-            {DeviceType.Home, "HOME"},
+            {DeviceType.JalmebexHome, "HOME"},
         };
 
         Measurement m;
@@ -59,7 +59,7 @@ namespace Jalmebex.DomainExt
 
                     // Updates the static table for all rows at once. Every instance rewrites the
                     // same key on each language change.
-                    Devices[DeviceType.UnknownDevice] = localizer["unknown"];
+                    Devices[DeviceType.None] = localizer["unknown"];
                     OnPropertyChanged("DeviceName");
 
                     OnPropertyChanged("LeftEyeDeviceAttitude");
@@ -78,9 +78,9 @@ namespace Jalmebex.DomainExt
         {
             switch (Device)
             {
-                case DeviceType.Pro:
-                case DeviceType.One:
-                case DeviceType.Home:
+                case DeviceType.JalmebexPro:
+                case DeviceType.JalmebexOne:
+                case DeviceType.JalmebexHome:
                     if (enabled)
                     {
                         // Builds a separate adjusted copy from both corneal thicknesses. The
@@ -145,7 +145,7 @@ namespace Jalmebex.DomainExt
             get
             {
                 return Devices
-                    .Where(pair => pair.Key != DeviceType.One && pair.Key != DeviceType.Pro && pair.Key != DeviceType.Home)
+                    .Where(pair => pair.Key != DeviceType.JalmebexOne && pair.Key != DeviceType.JalmebexPro && pair.Key != DeviceType.JalmebexHome)
                     .ToDictionary(x => x.Key, x => x.Value);
             }
         }
@@ -400,7 +400,7 @@ namespace Jalmebex.DomainExt
             get
             {
                 // True only in edit mode and only for manually entered device types.
-                return IsInEditMode && Device != DeviceType.One && Device != DeviceType.Pro && Device != DeviceType.Home;
+                return IsInEditMode && Device != DeviceType.JalmebexOne && Device != DeviceType.JalmebexPro && Device != DeviceType.JalmebexHome;
             }
         }
 
@@ -424,7 +424,7 @@ namespace Jalmebex.DomainExt
         {
             get
             {
-                return IsInEditMode && Device != DeviceType.One && Device != DeviceType.Pro && Device != DeviceType.Home;
+                return IsInEditMode && Device != DeviceType.JalmebexOne && Device != DeviceType.JalmebexPro && Device != DeviceType.JalmebexHome;
             }
         }
 
@@ -434,7 +434,7 @@ namespace Jalmebex.DomainExt
             {
                 // Edit mode on a device whose pressures come from the tonometer, so they must be
                 // shown read-only.
-                return IsInEditMode && (Device == DeviceType.One || Device == DeviceType.Pro || Device == DeviceType.Home);
+                return IsInEditMode && (Device == DeviceType.JalmebexOne || Device == DeviceType.JalmebexPro || Device == DeviceType.JalmebexHome);
             }
         }
 

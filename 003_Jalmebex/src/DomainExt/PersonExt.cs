@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using log4net;
 using Jalmebex.Util;
-using Jalmebex.Domain.Types;
 using ZenneLix;
 using System.Collections.ObjectModel;
 

@@ -4,11 +4,11 @@ using Jalmebex.View;
 using Jalmebex.View.Controls;
 using System.Windows.Controls;
 using System.Windows.Media.Effects;
-using System.Collections.Generic;
 using Kinet;
 
 namespace Jalmebex.DomainExt
 {
+    using System.Collections.Generic;
     /// <summary>
     /// Turns one measurement's pressures into chart shapes. X grows with pressure by
     /// MeasurementStatics.PlotAreaScale, and Y is chosen by the caller.

@@ -43,7 +43,7 @@ namespace Jalmebex.DomainExt
             Time = datetime.ToString("HH:mm");
             Id = Measurement.Id;
 
-            if (Measurement.Eye == Eye.LeftEye)
+            if (Measurement.Eye == Domain.Eye.Left)
             {
                 LeftEyeValue = Option<float>.Some(Measurement.Pressure);
                 RightEyeValue = Option<float>.Empty;
@@ -182,11 +182,11 @@ namespace Jalmebex.DomainExt
                     {
                         // The measured eye follows whichever side holds the value. Emptying one
                         // side switches the eye to the other side.
-                        Measurement.Eye = Eye.LeftEye;
+                        Measurement.Eye = Domain.Eye.Left;
                     }
                     else
                     {
-                        Measurement.Eye = Eye.RightEye;
+                        Measurement.Eye = Domain.Eye.Right;
                     }
                     OnPropertyChanged("LeftEyeValue");
                     OnPropertyChanged("LeftEye");
@@ -207,11 +207,11 @@ namespace Jalmebex.DomainExt
                     rightEyeValue = value;
                     if (value.IsNotEmpty)
                     {
-                        Measurement.Eye = Eye.RightEye;
+                        Measurement.Eye = Domain.Eye.Right;
                     }
                     else
                     {
-                        Measurement.Eye = Eye.LeftEye;
+                        Measurement.Eye = Domain.Eye.Left;
                     }
                     OnPropertyChanged("RightEyeValue");
                     OnPropertyChanged("RightEye");
@@ -274,8 +274,8 @@ namespace Jalmebex.DomainExt
             {
                 // Device values from these two device types are shown through the converter's text
                 // form unless a pro license is active.
-                if ((Measurement.Device == DeviceType.Jalmebex_PRO || Measurement.Device == DeviceType.Jalmebex_HOME) &&
-                    !Service.Session.Instance.Model.IsProLicense)
+                if ((Measurement.Device == DeviceType.JalmebexOne || Measurement.Device == DeviceType.JalmebexHome) &&
+                    !ZenneLix.Session.Instance.Model.IsProLicense)
                 {
                     return TonometerMeasurementConverter.GetPressureText(pressure.Value, false);
                 }

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using Jalmebex.Event;
 using Jalmebex.DomainExt;
 using System;
-using Kinet.Jalmebex;
 using Jalmebex.Util;
 using System.Windows.Threading;
 using System.Globalization;

@@ -182,7 +182,7 @@ namespace Jalmebex.View
                 // reported as NotConnected and no longer counted.
                 if (Session.Instance.Model.RegisterTrialCount >= MAX_TRIAL_COUNT)
                 {
-                    eventControl.RaiseStateEvent(StateCode.RegistrationFailed, StateReasonCode.NotConnected);
+                    eventControl.RaiseStateEvent(StateCode.RegistrationFailed, StateReasonCode.ConnectionFailure);
                 }
                 else if (ex.Response == null)
                 {
@@ -190,11 +190,11 @@ namespace Jalmebex.View
                     // successful registration resets it to 0.
                     if (Session.Instance.Model.RegisterTrialCount <= MAX_TRIAL_COUNT + 1)
                         Session.Instance.Model.RegisterTrialCount++;
-                    eventControl.RaiseStateEvent(StateCode.RegistrationFailed, StateReasonCode.NoInternetConnection);
+                    eventControl.RaiseStateEvent(StateCode.RegistrationFailed, StateReasonCode.ConnectionFailure);
                 }
                 else
                 {
-                    eventControl.RaiseStateEvent(StateCode.RegistrationFailed, StateReasonCode.Unknown);
+                    eventControl.RaiseStateEvent(StateCode.RegistrationFailed, StateReasonCode.General);
                 }
 
                 return false;
@@ -255,7 +255,7 @@ namespace Jalmebex.View
                     _log.Info("Cannot check device registration on server: Bad response");
                     if (Session.Instance.Model.RegisterTrialCount > MAX_TRIAL_COUNT)
                     {
-                        eventControl.RaiseStateEvent(StateCode.RegistrationFailed, StateReasonCode.NotConnected);
+                        eventControl.RaiseStateEvent(StateCode.RegistrationFailed, StateReasonCode.ConnectionFailure);
                     }
                     else
                     {
@@ -277,7 +277,7 @@ namespace Jalmebex.View
                     // instead.
                     if (Session.Instance.Model.RegisterTrialCount > MAX_TRIAL_COUNT)
                     {
-                        eventControl.RaiseStateEvent(StateCode.RegistrationFailed, StateReasonCode.NotConnected);
+                        eventControl.RaiseStateEvent(StateCode.RegistrationFailed, StateReasonCode.ConnectionFailure);
                     }
                     else
                     {
@@ -290,7 +290,7 @@ namespace Jalmebex.View
                     _log.Info("Cannot check device registration on server: Unknown reason.");
                     if (Session.Instance.Model.RegisterTrialCount > MAX_TRIAL_COUNT)
                     {
-                        eventControl.RaiseStateEvent(StateCode.RegistrationFailed, StateReasonCode.NotConnected);
+                        eventControl.RaiseStateEvent(StateCode.RegistrationFailed, StateReasonCode.ConnectionFailure);
                     }
                     else
                     {
@@ -409,7 +409,7 @@ namespace Jalmebex.View
                 person.Name = (deviceDescription.IsCorporation) ? deviceDescription.ContactPersonName : deviceDescription.OwnerName;
                 person.Telephone = deviceDescription.Telephone;
                 Session.Instance.Model.UpdatePerson(person);
-                eventControl.RaiseStateEvent(StateCode.PersonAdded, person.Id);
+                eventControl.RaiseStateEvent(StateCode.NewPatientAdded, person.Id);
             }
         }
         #endregion

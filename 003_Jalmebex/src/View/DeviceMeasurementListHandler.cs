@@ -83,8 +83,8 @@ namespace Jalmebex.View
             if (p.Measurements.Count > 0)
             {
                 PersonExt.UpdatePerson(p);
-                new StateEventControl().RaiseStateEvent(StateCode.ToggleRecordView, p.Id);
-                new StateEventControl().RaiseStateEvent(StateCode.LoadMeasurements, p.Id, false);
+                new StateEventControl().RaiseStateEvent(StateCode.TonometerMeasurementsCopied, p.Id);
+                new StateEventControl().RaiseStateEvent(StateCode.TONO_MEASUREMENTS_COPIED, p.Id, false);
             }
         }
 

@@ -26,7 +26,7 @@ namespace Jalmebex.View
             InitializeComponent();
             InitPerson(numberOfList);
             stateHandler = new StateHandler<StateEventArgs>(this);
-            stateHandler.Add(StateCode.ChangePatient, OnPatientChanged);
+            stateHandler.Add(StateCode.PatientChanged, OnPatientChanged);
             StateEventControl.StateEvent += (s, e) =>
                 stateHandler.Execute(e);
         }

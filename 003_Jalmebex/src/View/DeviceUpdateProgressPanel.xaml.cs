@@ -13,7 +13,7 @@ namespace Jalmebex.View
     /// <summary>
     /// Interaction logic for DeviceUpdateProgressPanel.xaml
     /// </summary>
-    public partial class DeviceUpdateProgressPanel : UserControl
+    public partial class DeviceUpdateProgressPanel : MaskPanel
     {
         private DateTime startTime;
         private UpdatePackage updatePackage;
@@ -46,18 +46,24 @@ namespace Jalmebex.View
                 String serial = Session.Instance.TonometerManager.Device.GetSerialNumber();
                 Session.Instance.TonometerManager.Device.UpdateDeviceSoftware(fileImagePath);
                 Session.Instance.UpdateManager.NotifyDeviceFirmwareEvent(serial, updatePackage.Version, true);
-                eventControl.RaiseStateEvent(StateCode.DEVICE_SOFTWARE_UPDATE_DONE);
+                eventControl.RaiseStateEvent(StateCode.TonometerUpdateCompleted);
             }
             catch (Exception)
             {
                 // A failure at any step, including download, reports the same error code and skips
                 // the firmware notification.
-                eventControl.RaiseStateEvent(StateCode.DEVICE_SOFTWARE_UPDATE_ERROR);
+                eventControl.RaiseStateEvent(StateCode.TonometerUpdateFailed);
             }
         }
 
         void OnProgressUpdate(object sender, ProgressUpdateEventArgs args)
         {
+            // Progress is raised on the update worker thread; the bar belongs to the UI thread.
+            if (!Dispatcher.CheckAccess())
+            {
+                Dispatcher.BeginInvoke(new Action(() => OnProgressUpdate(sender, args)));
+                return;
+            }
             DeviceUpdateProgressBar.Value = args.Percentage;
             if (args.Percentage > 0)
             {

@@ -21,12 +21,12 @@ namespace Jalmebex.View
             // Each StateCode is mapped to one handler here. Every state event raised through the
             // static StateEventControl.StateEvent is then passed to stateHandler.
             stateHandler = new StateHandler<StateEventArgs>(this);
-            stateHandler.Add<StateEventArgs>(StateCode.SHOW_DEVICE_DATA_MODIFY, OnShowDeviceDataModifyPanel);
-            stateHandler.Add<StateEventArgs>(StateCode.HIDE_DEVICE_DATA_MODIFY, OnHideDeviceDataModifyPanel);
-            stateHandler.Add<StateEventArgs>(StateCode.TONOMETER_NOT_REGISTERED, OnTonometerNotRegistered);
-            stateHandler.Add<StateEventArgs>(StateCode.TONOMETER_CONNECTED, OnTonometerConnected);
+            stateHandler.Add<StateEventArgs>(StateCode.ShowDeviceDataModifyPanel, OnShowDeviceDataModifyPanel);
+            stateHandler.Add<StateEventArgs>(StateCode.HideDeviceDataModifyPanel, OnHideDeviceDataModifyPanel);
+            stateHandler.Add<StateEventArgs>(StateCode.TonometerNotRegistered, OnTonometerNotRegistered);
+            stateHandler.Add<StateEventArgs>(StateCode.TonometerConnected, OnTonometerConnected);
             stateHandler.Add<StateEventArgs>(StateCode.TONOMETER_REGISTERED_LOCALLY, OnTonometerRegisteredLocally);
-            stateHandler.Add<StateEventArgs>(StateCode.TONOMETER_REGISTERED, OnTonometerRegistered);
+            stateHandler.Add<StateEventArgs>(StateCode.TonometerRegistered, OnTonometerRegistered);
 
             StateEventControl.StateEvent += (s, e) =>
             {

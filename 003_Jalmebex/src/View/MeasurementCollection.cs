@@ -1,15 +1,15 @@
 using Jalmebex.DomainExt;
 using ZenneLix;
+using Jalmebex.Domain;
 using Kinet;
-using Kinet.Jalmebex;
 using System;
-using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Linq;
 using System.Windows.Controls;
 
 namespace Jalmebex.View
 {
+    using System.Collections.Generic;
     /// <summary>
     /// Keeps display items in step with Originals: every add and remove is made in both lists.
     /// </summary>
@@ -44,7 +44,7 @@ namespace Jalmebex.View
                 MeasurementExt prev = null;
                 foreach (var m in ordered)
                 {
-                    if (!ProOnly || m.Device == DeviceType.Pro)
+                    if (!ProOnly || m.Device == DeviceType.JalmebexPro)
                     {
                         if (prev == null)
                         {

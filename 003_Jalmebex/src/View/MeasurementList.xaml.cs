@@ -1,7 +1,6 @@
 using Jalmebex.Util;
 using Jalmebex.DomainExt;
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -17,6 +16,7 @@ using ScrollBarVisibility = System.Windows.Controls.ScrollBarVisibility;
 
 namespace Jalmebex.View
 {
+    using System.Collections.Generic;
     public partial class MeasurementList
     {
         static Localizer localizer = new Localizer();
@@ -279,7 +279,7 @@ namespace Jalmebex.View
 
             if (proOnly)
             {
-                selectedCount = Measurements.Count(m => m.IsSelected && m.Device == DeviceType.PRO);
+                selectedCount = Measurements.Count(m => m.IsSelected && m.Device == DeviceType.JalmebexPro);
             }
             else
             {

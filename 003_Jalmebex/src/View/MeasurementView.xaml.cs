@@ -2,7 +2,6 @@ using Jalmebex.Domain;
 using Jalmebex.DomainExt;
 using Jalmebex.Event;
 using ZenneLix;
-using ZenneLix.Util;
 using Jalmebex.Util;
 using System;
 using System.Collections;
@@ -39,9 +38,9 @@ namespace Jalmebex.View {
          InitializeComponent();
          stateHandler = new StateHandler<StateEventArgs>(this);
          stateHandler.Add(StateCode.TONO_MEASUREMENTS_COPIED, OnTonometerMeasurementsCopied);
-         stateHandler.Add(StateCode.TONO_CONNECTED, OnTonometerConnected);
-         stateHandler.Add(StateCode.NEW_PERSON_ADDED, OnNewPatientAdded);
-         stateHandler.Add(StateCode.PERSON_CHANGED, OnPatientChanged);
+         stateHandler.Add(StateCode.TonometerConnected, OnTonometerConnected);
+         stateHandler.Add(StateCode.NewPatientAdded, OnNewPatientAdded);
+         stateHandler.Add(StateCode.PatientChanged, OnPatientChanged);
          stateHandler.Add(StateCode.SELECTION_CHANGED, e => UpdatePrintPanel());
          StateEventControl.StateEvent += (object s, StateEventArgs e) => { stateHandler.Execute(e); };
          localizer.PropertyChanged += (s, e) => Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action((() => UpdatePrintPanel())));
@@ -144,7 +143,7 @@ namespace Jalmebex.View {
             UpdateSearchBoxText();
             if(PersonComboBox.SelectedItem != null) {
                // The view is passed as sender so that its own OnPatientChanged ignores this event.
-               eventControl.RaiseStateEvent(StateCode.PERSON_CHANGED, (PersonComboBox.SelectedItem as PersonExt).Id, this);
+               eventControl.RaiseStateEvent(StateCode.PatientChanged, (PersonComboBox.SelectedItem as PersonExt).Id, this);
             }
          }
       }
@@ -355,7 +354,7 @@ namespace Jalmebex.View {
          CreatePersonButton.IsEnabled = PersonComboBox.Items.Count < Session.Instance.Model.MaximumNumberOfPersons;
 
          // Notifies handlers using the new person
-         eventControl.RaiseStateEvent(StateCode.NEW_PERSON_ADDED, person.Id);
+         eventControl.RaiseStateEvent(StateCode.NewPatientAdded, person.Id);
 
          // The placeholder name is selected so the first keystroke replaces it.
          NameTextBox.SelectAll();
@@ -389,7 +388,7 @@ namespace Jalmebex.View {
          CreatePersonButton.IsEnabled = PersonComboBox.Items.Count < Session.Instance.Model.MaximumNumberOfPersons;
 
          Session.Instance.Model.RemovePerson(currentPerson.Person);
-         eventControl.RaiseStateEvent(StateCode.PERSON_REMOVED);
+         eventControl.RaiseStateEvent(StateCode.PatientRemoved);
       }
 
       /// <summary>

@@ -13,7 +13,7 @@ namespace Jalmebex.View
     /// <summary>
     /// Interaction logic for UpdateProgressPanel.xaml
     /// </summary>
-    public partial class UpdateProgressPanel : UserControl
+    public partial class UpdateProgressPanel : MaskPanel
     {
         private DateTime startTime;
         private UpdatePackage updatePackage;
@@ -51,11 +51,11 @@ namespace Jalmebex.View
             {
                 String fileImagePath = Session.Instance.UpdateManager.DownloadLinkUpdate(updatePackage);
                 // The downloaded image path travels with the DONE event.
-                eventControl.RaiseStateEvent(StateCode.LINK_SOFTWARE_UPDATE_DONE, fileImagePath);
+                eventControl.RaiseStateEvent(StateCode.JalmebexUpdateDownloaded, fileImagePath);
             }
             catch (Exception)
             {
-                eventControl.RaiseStateEvent(StateCode.LINK_SOFTWARE_UPDATE_ERROR);
+                eventControl.RaiseStateEvent(StateCode.JalmebexUpdateDownloadFailed);
             }
         }
     }

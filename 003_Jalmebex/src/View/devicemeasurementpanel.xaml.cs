@@ -42,19 +42,19 @@ namespace Jalmebex.View
 			InitializeComponent();
 
 			stateHandler = new StateHandler<StateEventArgs>(this);
-			stateHandler.Add(StateCode.AddedTonometer, OnTonometerConnected);
+			stateHandler.Add(StateCode.TonometerConnected, OnTonometerConnected);
 			stateHandler.Add(StateCode.TonometerMeasurementLoaded, OnTonometerMeasurementLoaded);
-			stateHandler.Add(StateCode.TonometerMeasurementsLoaded, OnAllTonometerMeasurementsLoaded);
-			stateHandler.Add(StateCode.DeletedTonometer, OnTonometerDisconnected);
+			stateHandler.Add(StateCode.TonometerAllMeasurementsLoaded, OnAllTonometerMeasurementsLoaded);
+			stateHandler.Add(StateCode.TonometerDisconnected, OnTonometerDisconnected);
 
 			stateHandler.Add(StateCode.TonometerRegistered, OnTonometerRegistered);
 			stateHandler.Add(StateCode.TonometerNotRegistered, OnTonometerNotRegistered);
-			stateHandler.Add(StateCode.TonometerRegistrationFailed, OnTonometerRegistrationFailed);
-			stateHandler.Add(StateCode.TonometerRegistrationCheckFailed, OnTonometerRegistrationCheckFailed);
-			stateHandler.Add(StateCode.TooManyMeasurementsInTonometerDevice, OnTooManyMeasurementsInDevice);
+			stateHandler.Add(StateCode.RegistrationFailed, OnTonometerRegistrationFailed);
+			stateHandler.Add(StateCode.RegistrationCheckFailed, OnTonometerRegistrationCheckFailed);
+			stateHandler.Add(StateCode.TooManyMeasurementsInConnectedDevice, OnTooManyMeasurementsInDevice);
 			stateHandler.Add(StateCode.TonometerMalfunctioned, OnTonometerMalfunctioned);
 
-			stateHandler.Add(StateCode.AddedPatient, OnNewPatientAdded);
+			stateHandler.Add(StateCode.NewPatientAdded, OnNewPatientAdded);
 			stateHandler.Add(StateCode.PatientRemoved, OnPatientRemoved);
 
 			// This subscribes to a static event, so the static event holds a reference to this
@@ -163,17 +163,17 @@ namespace Jalmebex.View
 			// check-failed label below. Integration hides every registration message.
 			switch (args.Reason)
 			{
-				case StateReasonCode.Protocol:
+				case StateReasonCode.General:
 					RegistrationFailedLabel.Visibility = Visibility.Visible;
 					RegistrationConnectionFailedLabel.Visibility = Visibility.Hidden;
 					RegistrationAdditionalText.Visibility = Visibility.Visible;
 					break;
-				case StateReasonCode.DeviceConnect:
+				case StateReasonCode.ConnectionFailure:
 					RegistrationFailedLabel.Visibility = Visibility.Hidden;
 					RegistrationConnectionFailedLabel.Visibility = Visibility.Visible;
 					RegistrationAdditionalText.Visibility = Visibility.Visible;
 					break;
-				case StateReasonCode.Integration:
+				case StateReasonCode.NonFailure:
 					RegistrationFailedLabel.Visibility = Visibility.Hidden;
 					RegistrationConnectionFailedLabel.Visibility = Visibility.Hidden;
 					NeedToRegisterLabel.Visibility = Visibility.Hidden;

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Jalmebex.Domain;
 using Jalmebex.Event;
-using Jalmebex.Log;
 using Jalmebex.Tonometer;
 using log4net;
 
@@ -73,7 +72,7 @@ namespace ZenneLix
 
             DeviceDescription deviceDescription = Session.Instance.Model.GetDeviceDescription(serial);
 
-            if (deviceDescription.DeviceType == DeviceType.Unknown)
+            if (deviceDescription.DeviceType == DeviceType.None)
             {
                 deviceDescription.DeviceType = Device.GetDeviceType();
             }

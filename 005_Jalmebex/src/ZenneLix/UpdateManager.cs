@@ -65,7 +65,7 @@ namespace ZenneLix
 
             try
             {
-                String urlStart = "http://www.vendor.example";
+                String urlStart = Urls.ReleaseNotesServer;
                 String zipFileName = Path.GetFileName(updatePackage.Url);
                 String releaseNotesFile = Path.ChangeExtension(zipFileName, "txt");
 
@@ -111,7 +111,7 @@ namespace ZenneLix
 
             try
             {
-                string urlStart = "http://www.vendor.example";
+                string urlStart = Urls.ReleaseNotesServer;
                 string zipFileName = Path.GetFileName(updatePackage.Url);
                 string releaseNotesFile = Path.ChangeExtension(zipFileName, "txt");
 

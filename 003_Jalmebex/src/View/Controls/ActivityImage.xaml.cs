@@ -8,7 +8,7 @@ namespace Jalmebex.View.Controls
 {
     public partial class ActivityImage : UserControl
     {
-        private const string ImagePath = @"pack://application:,,,/PelsaLix;component/Resources/Loader/loader_0";
+        private const string ImagePath = @"pack://application:,,,/JalmebexGui;component/Resources/Loader/loader_0";
         private List<BitmapImage> Images;
         private Timer timer;
         private int index;

@@ -17,7 +17,7 @@ namespace Jalmebex.View.Controls
         {
             InitializeComponent();
             stateHandler = new StateHandler<StateEventArgs>(this);
-            stateHandler.Add(StateCode.MODEL_SAVED, OnModelSaved);
+            stateHandler.Add(StateCode.ModelSaved, OnModelSaved);
             // Only MODEL_SAVED is handled. It reveals the notice and stamps it.
             StateEventControl.StateEvent += (s, e) => stateHandler.Execute(e);
 

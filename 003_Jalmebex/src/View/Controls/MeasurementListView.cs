@@ -4,7 +4,6 @@ using ZenneLix;
 using Jalmebex.Util;
 using Kinet;
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using System.Windows;
 using System.Windows.Controls;
@@ -14,6 +13,7 @@ using System.Windows.Controls.Primitives;
 
 namespace Jalmebex.View.Controls
 {
+    using System.Collections.Generic;
     /// <summary>
     /// Selection and edit mode live in the MeasurementExt IsSelected and IsInEditMode flags.
     /// UnselectAll clears the base ListView selection whenever those flags are cleared.
@@ -27,9 +27,9 @@ namespace Jalmebex.View.Controls
             : base()
         {
             stateHandler = new StateHandler<StateEventArgs>(this);
-            stateHandler.Add(StateCode.MEASUREMENT_DELETE_CANCEL, OnMeasuremenClearSelection);
-            stateHandler.Add(StateCode.MEASUREMENT_CLOSE_EDIT_MODE, OnMeasurementCloseEditMode);
-            stateHandler.Add(StateCode.MEASUREMENT_LIST_REGENERATE, OnMeasurementListRegenerate);
+            stateHandler.Add(StateCode.MeasurementsUnselected, OnMeasuremenClearSelection);
+            stateHandler.Add(StateCode.Change_to_viewmode, OnMeasurementCloseEditMode);
+            stateHandler.Add(StateCode.LanguageChanged, OnMeasurementListRegenerate);
 
             // Reacts to the three state codes registered above.
             StateEventControl.StateEvent += delegate(Object s, StateEventArgs e)

@@ -23,11 +23,11 @@ namespace Jalmebex.View.Converter
 
             switch (seq)
             {
-                case DeviceAttitude.NOT_KNOWN:
+                case DeviceAttitude.Undefined:
                     return localizer["notKnownAbbreviation"];
-                case DeviceAttitude.HORIZONTAL:
+                case DeviceAttitude.Horizontal:
                     return localizer["horizontalAbbreviation"];
-                case DeviceAttitude.VERTICAL:
+                case DeviceAttitude.Vertical:
                     return localizer["verticalAbbreviation"];
             }
 

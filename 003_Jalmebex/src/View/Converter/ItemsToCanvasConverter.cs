@@ -87,13 +87,13 @@ namespace Jalmebex.View.Converter
                 {
                     DrawJalmebexOne(canvas, items);
                     DrawAccurateJalmebexDevice(new List<DeviceType> {
-                        DeviceType.COMBINED, DeviceType.PRO, DeviceType.HOME2, DeviceType.H2, DeviceType.HOME2CLOUD, DeviceType.HOMECLOUD
+                        DeviceType.COMBINED, DeviceType.JalmebexPro, DeviceType.HOME2, DeviceType.H2, DeviceType.HOME2CLOUD, DeviceType.HOMECLOUD
                     }, canvas, items);
                 }
                 else
                 {
                     DrawAccurateJalmebexDevice(new List<DeviceType> {
-                        DeviceType.TONOVET, DeviceType.COMBINED, DeviceType.PRO, DeviceType.HOME2,
+                        DeviceType.TONOVET, DeviceType.COMBINED, DeviceType.JalmebexPro, DeviceType.HOME2,
                         DeviceType.H2, DeviceType.HOME2CLOUD, DeviceType.HOMECLOUD
                     }, canvas, items);
                 }

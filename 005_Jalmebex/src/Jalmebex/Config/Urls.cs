@@ -1,14 +1,15 @@
 using System;
+using System.Configuration;
 
 namespace Jalmebex.Config
 {
     public static class Urls
     {
         /// <summary>
-        /// Plain http, unlike the registration server.
+        /// Plain http, unlike the registration server. Both addresses can be set in appSettings.
         /// </summary>
-        public const  string ReleaseNotesServer = "http://www.releasenotes.example";
-        public const string RegisterationServer = "https://registration.example";
+        public static readonly string ReleaseNotesServer = ConfigurationManager.AppSettings["ReleaseNotesServer"] ?? "http://www.releasenotes.example";
+        public static readonly string RegisterationServer = ConfigurationManager.AppSettings["RegistrationServer"] ?? "https://registration.example";
 
         //Query on register server
         public static readonly String FirmwareEventOnRegisterServer = String.Format("{0}/add-device-firmware-event", RegisterationServer);

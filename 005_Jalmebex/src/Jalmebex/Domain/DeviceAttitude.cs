@@ -7,6 +7,8 @@ namespace Jalmebex.Domain
     {
         Undefined = 0,
         Horizontal = 1,
-        Vertical = 2
+        Vertical = 2,
+        Lence = 3,
+        Button = 4
     }
 }

@@ -1,11 +1,11 @@
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using Jalmebex.Util;
 using Kinet;
 
 namespace Jalmebex.Domain
 {
+    using System.Collections.Generic;
     public class TonometerMeasurementConverter
     {
         /// <summary>

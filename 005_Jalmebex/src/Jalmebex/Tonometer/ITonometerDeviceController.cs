@@ -53,6 +53,10 @@ namespace Jalmebex.Tonometer
         //FIRMWARE AND SOFTWARE VERSION READ BEHAVIOR
         GetSoftwareVersion = 0x56, //V in ASCII
         UpdateDeviceSoftware = 0x55, //U in ASCII
+        setUpdate2 = 0x46, //F in ASCII, ends the software update
+
+        //MULTI-CHUNK REPLIES
+        DNCCommand = 0x44, //D in ASCII, asks for the next chunk of a reply
 
         //DEVICE STATUS BEHAVIOR
         Undefined = 0xFF,

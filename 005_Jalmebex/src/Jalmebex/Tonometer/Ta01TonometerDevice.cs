@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Jalmebex.Device.Definitions;
 using Jalmebex.Domain;
 
 namespace Jalmebex.Tonometer

@@ -81,9 +81,9 @@ namespace Jalmebex.Tonometer {
 				return returnString;
 			}
 			byte[] data;
-			this.DeviceController.SendCommand(TonometerCommands.getSN);
+			this.DeviceController.SendCommand(TonometerCommands.GetSerialNumber);
 			data = this.DeviceController.ReceiveCommandResponse();
-			string result = ParseCommandResponse(TonometerCommands.getSN, @"\d{4}[a-zA-Z]{2}\d{3}", data);
+			string result = ParseCommandResponse(TonometerCommands.GetSerialNumber, @"\d{4}[a-zA-Z]{2}\d{3}", data);
 			return result;
 		}
 
@@ -91,9 +91,9 @@ namespace Jalmebex.Tonometer {
 			if (Session.Instance.Model.IsTA01Mode) {  // Check jalmeBex mode to apply certain result.
 				return "0.0.0";
 			}
-			this.DeviceController.SendCommand(TonometerCommands.getVer);
+			this.DeviceController.SendCommand(TonometerCommands.GetSoftwareVersion);
 			return TonometerDevice.FormatSoftwareVersion(
-				TonometerDevice.ParseCommandResponse(TonometerCommands.getVer, @"\b\d{4}\b", this.DeviceController.ReceiveCommandResponse())
+				TonometerDevice.ParseCommandResponse(TonometerCommands.GetSoftwareVersion, @"\b\d{4}\b", this.DeviceController.ReceiveCommandResponse())
 			);
 		}
 
@@ -101,8 +101,8 @@ namespace Jalmebex.Tonometer {
 			if (Session.Instance.Model.IsTA01Mode) {  // Check jalmeBex mode to apply certain result.
 				return DateTime.Now;
 			}
-			this.DeviceController.SendCommand(TonometerCommands.getDateTime);
-			string dateTime = ParseCommandResponse(TonometerCommands.getDateTime, @"^(\d{4}|\d{2})(-\d{2}-\d{2} \d{2}:\d{2}:\d{2})$", this.DeviceController.ReceiveCommandResponse());
+			this.DeviceController.SendCommand(TonometerCommands.GetDateTime);
+			string dateTime = ParseCommandResponse(TonometerCommands.GetDateTime, @"^(\d{4}|\d{2})(-\d{2}-\d{2} \d{2}:\d{2}:\d{2})$", this.DeviceController.ReceiveCommandResponse());
 
 			// A two-digit year gives 17 characters instead of 19, so "20" is prefixed for the
 			// fixed offsets in ParseDeviceDateTime, e.g. "24-03-05 10:20:30" becomes "2024-03-05
@@ -121,7 +121,7 @@ namespace Jalmebex.Tonometer {
 			if (Session.Instance.Model.IsTA01Mode) {  // Check jalmeBex mode to do nothing.
 				return;
 			}
-			this.DeviceController.SendCommand(TonometerCommands.reset);
+			this.DeviceController.SendCommand(TonometerCommands.ResetDevice);
 			this.DeviceController.ReceiveCommandResponse();
 			this.DeviceController.Disconnect();
 		}
@@ -131,14 +131,14 @@ namespace Jalmebex.Tonometer {
 				return;
 			}
 			this.DeviceController.SendCommand(
-				TonometerCommands.setDateTime,
+				TonometerCommands.SetDateTime,
 				string.Format(CultureInfo.InvariantCulture,
 					"{0:yyyy-MM-dd HH:mm:ss}", newDateTime
 				)
 			);
 
 			// Clear out the ACK
-			TonometerDevice.ParseCommandResponse(TonometerCommands.setDateTime, "^ACK$", this.DeviceController.ReceiveCommandResponse());
+			TonometerDevice.ParseCommandResponse(TonometerCommands.SetDateTime, "^ACK$", this.DeviceController.ReceiveCommandResponse());
 		}
 
 		public virtual void UpdateDeviceSoftware(string softwareData) {
@@ -149,8 +149,8 @@ namespace Jalmebex.Tonometer {
 			// update progress
 			progressUpdateControl.RaiseProgressUpdateEvent(0);
 
-			this.DeviceController.SendCommand(TonometerCommands.setUpdate1);
-			TonometerDevice.ParseCommandResponse(TonometerCommands.setUpdate1, "^ACK$|OK", this.DeviceController.ReceiveCommandResponse());
+			this.DeviceController.SendCommand(TonometerCommands.UpdateDeviceSoftware);
+			TonometerDevice.ParseCommandResponse(TonometerCommands.UpdateDeviceSoftware, "^ACK$|OK", this.DeviceController.ReceiveCommandResponse());
 
 			int i = 0;
 			while (i < softwareData.Length) {
@@ -168,8 +168,8 @@ namespace Jalmebex.Tonometer {
 				for (x = 1; x < hexLine.Length; x += 2)
 					t[1 + (x - 1) / 2] = Convert.ToByte(hexLine.Substring(x, 2), 16);
 
-				this.DeviceController.SendCommand(TonometerCommands.setUpdate1, t);
-				TonometerDevice.ParseCommandResponse(TonometerCommands.setUpdate1, "^ACK$|OK", this.DeviceController.ReceiveCommandResponse());
+				this.DeviceController.SendCommand(TonometerCommands.UpdateDeviceSoftware, t);
+				TonometerDevice.ParseCommandResponse(TonometerCommands.UpdateDeviceSoftware, "^ACK$|OK", this.DeviceController.ReceiveCommandResponse());
 
 				// update progress
 				progressUpdateControl.RaiseProgressUpdateEvent(i * 80 / softwareData.Length);
@@ -198,8 +198,8 @@ namespace Jalmebex.Tonometer {
 			if (Session.Instance.Model.IsTA01Mode) {  // Check jalmeBex mode to do nothing.
 				return;
 			}
-			this.DeviceController.SendCommand(TonometerCommands.eraseAll);
-			TonometerDevice.ParseCommandResponse(TonometerCommands.eraseAll, "^ACK$", this.DeviceController.ReceiveCommandResponse());
+			this.DeviceController.SendCommand(TonometerCommands.ClearMeasurementData);
+			TonometerDevice.ParseCommandResponse(TonometerCommands.ClearMeasurementData, "^ACK$", this.DeviceController.ReceiveCommandResponse());
 
 			// raise event
 			this.eventControl.RaiseStateEvent(StateCode.TonometerMeasurementsErased);
@@ -219,10 +219,10 @@ namespace Jalmebex.Tonometer {
 			// carries "R", and follow-up requests carry no argument.
 			if (deviceType == Domain.DeviceType.JalmebexHome) {
 				// starts with unchecked next measurement with override on save only
-				res = this.DeviceController.SendCommand(TonometerCommands.getMeasurements, "R");
+				res = this.DeviceController.SendCommand(TonometerCommands.GetMeasurementData, "R");
 			}
 			else {
-				res = this.DeviceController.SendCommand(TonometerCommands.getMeasurements);
+				res = this.DeviceController.SendCommand(TonometerCommands.GetMeasurementData);
 			}
 			if (res == 0) {
 				// Change to returning error to trow exception, not continue measurementloop
@@ -244,7 +244,7 @@ namespace Jalmebex.Tonometer {
 
 					eventControl.RaiseStateEvent(StateCode.TonometerMeasurementLoaded);
 
-					if (this.DeviceController.SendCommand(TonometerCommands.getMeasurements) == 0) {
+					if (this.DeviceController.SendCommand(TonometerCommands.GetMeasurementData) == 0) {
 						throw new TonometerDeviceBadResponseException("Command send failed");
 					}
 				}
@@ -262,7 +262,6 @@ namespace Jalmebex.Tonometer {
 				}
 				lastMeasurement = m;
 			}
-			eventControl.RaiseStateEvent(StateCode.TonometerAllMeasurementsLoaded);
 			return measurements;
 		}
 
@@ -404,7 +403,7 @@ namespace Jalmebex.Tonometer {
 			this.listenerThread.Start();
 
 			// Run Window loop to listen for device changes
-			Application.Run(notificationWindow);
+			System.Windows.Forms.Application.Run(notificationWindow);
 		}
 
 		private void ListenerEventSender() {
@@ -463,7 +462,7 @@ namespace Jalmebex.Tonometer {
 					try {
 						// Application.Exit must run on the window's own thread; a failure here is
 						// ignored because the window may already be gone.
-						this.notificationWindow.Invoke(new EndMessagingDelegate(Application.Exit));
+						this.notificationWindow.Invoke(new EndMessagingDelegate(System.Windows.Forms.Application.Exit));
 					}
 					catch {
 					}

@@ -1,0 +1,12 @@
+using System.Windows;
+
+namespace Jalmebex.Event
+{
+    public class JalmebexEventArgs : RoutedEventArgs
+    {
+        public JalmebexEventArgs(RoutedEvent routedEvent)
+            : base(routedEvent)
+        {
+        }
+    }
+}
