@@ -33,7 +33,7 @@ namespace Jalmebex.Event
             Action<T> handler;
             if (!handlers.TryGetValue(args.Code, out handler))
                 return;
-            if (owner.Dispatcher.CheckAccess())
+            if (owner.CheckAccess())
                 handler(args);
             else
                 owner.Dispatcher.BeginInvoke(handler, args);

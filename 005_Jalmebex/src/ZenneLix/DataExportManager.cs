@@ -125,6 +125,7 @@ namespace ZenneLix
 
             using (PdfDocument document = new PdfDocument())
             {
+                document.Info.Title = data.Name;
                 PdfPage page = null;
                 XGraphics gfx = null;
                 double y = 0;

@@ -350,9 +350,8 @@ namespace Jalmebex.Domain
                 {
                     minPressure = Opt.make((float?)pressureIntervals[index - 1]);
                 }
-                // At 50 and above the index is the sentinel, so max becomes int.MaxValue as a
-                // float rather than empty.
-                if (index <= pressureIntervals.Length - 1)
+                // At 50 and above the index is the sentinel, so max stays empty.
+                if (index < pressureIntervals.Length - 1)
                 {
                     maxPressure = Opt.make((float?)pressureIntervals[index]);
                 }
