@@ -67,7 +67,7 @@ public partial class MainWindow : Window
 
     private void InitialFocus() {
         // Focus on measurement view
-        TabViews.SelectedIndex = (int)MainTab.Measurement;
+        TabViews.SelectedIndex = (int)ViewIndex.MeasurementView;
     }
 
     private void MainWindow_Loaded(object sender, RoutedEventArgs e) {
@@ -119,11 +119,11 @@ public partial class MainWindow : Window
     }
 
     private void OnTonometerConnected(StateEventArgs args) {
-        TabViews.SelectedIndex = (int)MainTab.Device;
+        TabViews.SelectedIndex = (int)ViewIndex.DeviceView;
     }
 
     private void OnTonometerDisconnected(StateEventArgs args) {
-        TabViews.SelectedIndex = (int)MainTab.Measurement;
+        TabViews.SelectedIndex = (int)ViewIndex.MeasurementView;
     }
 
     private void OnShowLenderView(StateEventArgs args) {
@@ -135,7 +135,7 @@ public partial class MainWindow : Window
     }
 
     private void OnTonometerMeasurementsCopied(StateEventArgs args) {
-        TabViews.SelectedIndex = (int)MainTab.Measurement;
+        TabViews.SelectedIndex = (int)ViewIndex.MeasurementView;
     }
 
     private void OnDispatcherShutdownStarted() {
