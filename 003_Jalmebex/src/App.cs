@@ -37,7 +37,7 @@ namespace Jalmebex
         protected override void OnStartup(StartupEventArgs e)
         {
             _log.Info("Application startup");
-            _log.Info("Current version: 1.73");
+            _log.Info("Current version: " + LinkVersion.VersionFull);
 
             // Registered before the external system starts, so later dispatcher exceptions also
             // reach HandleUnexpectedError.

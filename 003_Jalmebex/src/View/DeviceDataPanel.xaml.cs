@@ -305,6 +305,11 @@ namespace Jalmebex.View
             // rebuilds the data context from the local variable.
             Dispatcher.BeginInvoke(new SetDeviceDescriptionDelegate(SetDeviceDataContext), deviceDescription);
 
+            // A registered device whose software version is known can be offered an update.
+            if (!deviceDescription.IsDummyDescription && !String.IsNullOrEmpty(deviceDescription.SoftwareVersion))
+            {
+                eventControl.RaiseStateEvent(StateCode.TonometerReadyForUpdate);
+            }
         }
 
         private delegate void SetDeviceDescriptionDelegate(DeviceDescription deviceDescription);

@@ -224,9 +224,10 @@ namespace Jalmebex.View
                 DateTime date = DateTime.Parse(LoanDateCalendar.SelectedDay, localizer.CultureInfo);
                 DateTime returnDate = DateTime.Parse(ReturnDateCalendar.SelectedDay, localizer.CultureInfo);
                 Session.Instance.Model.LoanDevice(lender.Companion.Person, device.DeviceDescription, date, returnDate, "");
-                // The connected tonometer's stored measurements are cleared when a new loan
-                // starts.
-                Session.Instance.TonometerManager.Device.ClearMeasurements();
+                // The lent tonometer's stored measurements are cleared when a new loan starts, if
+                // it is the one connected.
+                if (Session.Instance.Model.ConnectedDevice != null && Session.Instance.Model.ConnectedDevice.DeviceDescription.SerialNumber == device.DeviceDescription.SerialNumber)
+                    Session.Instance.TonometerManager.Device.ClearMeasurements();
                 // The wrapper is refreshed from the model so bindings show the new loan.
                 device.Loan = new LoanExt(device.DeviceDescription.Loan);
             }

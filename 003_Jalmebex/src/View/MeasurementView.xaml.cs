@@ -569,7 +569,7 @@ namespace Jalmebex.View {
          // characters invalid in Windows paths are removed.
          string filename = string.Format("{0}_{1}{2}", person.Name, System.DateTime.Today.ToString("dd.MM.yyyy"), extension);
          // Cutting unwanted characters from name
-         filename = Regex.Replace(filename, @"[\/:*?""<>|]", string.Empty, RegexOptions.RightToLeft);
+         filename = Regex.Replace(filename, @"[\\/:*?""<>|]", string.Empty, RegexOptions.RightToLeft);
          // If the name still cannot form a valid path, a localized generic name with the same date
          // and extension is used.
          try {

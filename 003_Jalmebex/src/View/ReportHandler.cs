@@ -50,8 +50,7 @@ namespace Jalmebex.View
         }
 
         /// <summary>
-        /// A measurement taller than MaxTextHeight on its own gives zero rows, so it lands in an
-        /// empty page and the recursion repeats the same list without end.
+        /// Each page takes at least one measurement, so the recursion always ends.
         /// </summary>
         public void CreatePage(List<Measurement> measurements)
         {
@@ -85,8 +84,7 @@ namespace Jalmebex.View
         {
             List<Measurement> selected = MaxElements(measurements);
 
-            // Zero fitting rows gives 0, so an empty or oversized first item counts no pages at
-            // all, discarding acc.
+            // Only an empty list gives no rows, and it counts no pages.
             if (selected.Count() == 0)
             {
                 return 0;
@@ -103,7 +101,8 @@ namespace Jalmebex.View
 
         /// <summary>
         /// Counts the longest prefix whose running height stays within the limit. Heights 100, 100
-        /// and 100 against 260 give running sums 100, 200 and 300, so 2 are kept.
+        /// and 100 against 260 give running sums 100, 200 and 300, so 2 are kept. A first item
+        /// taller than the limit is kept alone.
         /// </summary>
         public List<Measurement> MaxElements(IEnumerable<Measurement> measurements)
         {
@@ -114,7 +113,7 @@ namespace Jalmebex.View
                     return acc;
                 }).TakeWhile(c=>c <= MaxTextHeight).Count();
 
-            return measurements.Take(selectedCount).ToList();
+            return measurements.Take(Math.Max(1, selectedCount)).ToList();
         }
 
         /// <summary>

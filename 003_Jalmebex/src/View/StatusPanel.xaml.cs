@@ -11,7 +11,7 @@ namespace Jalmebex.View
         {
             InitializeComponent();
             // The version shown is fixed here in code and is not read from the assembly.
-            Version.Text = String.Format("LINK v. {0}", "1.73");
+            Version.Text = String.Format("LINK v. {0}", LinkVersion.VersionFull);
         }
     }
 }

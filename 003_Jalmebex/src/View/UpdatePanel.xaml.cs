@@ -48,7 +48,7 @@ namespace Jalmebex.View
             {                
                 // The version string sent here has to match the one logged at startup for the
                 // update check to be right.
-                updatePackage = Session.Instance.UpdateManager.QueryLinkUpdate("1.73", localizer.Locale);
+                updatePackage = Session.Instance.UpdateManager.QueryLinkUpdate(LinkVersion.VersionFull, localizer.Locale);
 
                 // Versions the user chose to omit are never offered again.
                 if (updatePackage != null && !Session.Instance.Model.IsLinkUpdateVersionsIgnored(updatePackage.Version))

@@ -87,7 +87,7 @@ namespace Jalmebex.View.Converter
                 {
                     DrawJalmebexOne(canvas, items);
                     DrawAccurateJalmebexDevice(new List<DeviceType> {
-                        DeviceType.COMBINED, DeviceType.JalmebexPro, DeviceType.HOME2, DeviceType.H2, DeviceType.HOME2CLOUD, DeviceType.HOMECLOUD
+                        DeviceType.COMBINED, DeviceType.JalmebexPro, DeviceType.HOME2, DeviceType.H2, DeviceType.HOME2CLOUD
                     }, canvas, items);
                 }
                 else
@@ -194,6 +194,7 @@ namespace Jalmebex.View.Converter
             double sum = 0;
             items.ToList().ForEach(item =>
             {
+                if (item == null) return;
                 var m = item.Content as MeasurementExt;
                 var height = item.ActualHeight;
                 var center = sum + height / 2;
