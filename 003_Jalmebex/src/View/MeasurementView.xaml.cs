@@ -41,7 +41,7 @@ namespace Jalmebex.View {
          stateHandler.Add(StateCode.TonometerConnected, OnTonometerConnected);
          stateHandler.Add(StateCode.NewPatientAdded, OnNewPatientAdded);
          stateHandler.Add(StateCode.PatientChanged, OnPatientChanged);
-         stateHandler.Add(StateCode.SELECTION_CHANGED, e => UpdatePrintPanel());
+         stateHandler.Add(StateCode.MEASUREMENT_OPEN_IN_VIEW, e => UpdatePrintPanel());
          StateEventControl.StateEvent += (object s, StateEventArgs e) => { stateHandler.Execute(e); };
          localizer.PropertyChanged += (s, e) => Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action((() => UpdatePrintPanel())));
          handler = new ReportHandler(MeasurementList);

@@ -22,7 +22,6 @@ namespace Jalmebex.Event
         PatientRemoved,
         RegistrationCheckFailed,
         RegistrationFailed,
-        SELECTION_CHANGED,
         ShowDeviceDataModifyPanel,
         StartBorrowingTabShowing,
         STATE_INITIALIZATION,
