@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.Globalization;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 
 namespace WinUSBDeviceAPI
 {
@@ -38,16 +39,16 @@ namespace WinUSBDeviceAPI
         }
 
         /// <summary>
-        /// The device in the file, or null when there is no file or its serial is a Pro serial
-        /// (6th character 'B'), which the stand-in never reports.
+        /// The device in the file, or null when there is no file or its serial holds a Pro serial
+        /// (four digits, two letters, three digits, the second letter 'B'), which the stand-in never reports.
         /// </summary>
         public static SimulatedTonometer Load(string path)
         {
             if (string.IsNullOrEmpty(path) || !File.Exists(path))
                 return null;
             SimulatedTonometer device = new SimulatedTonometer(path);
-            string serial = device.Value("serial") ?? "";
-            if (serial.Length > 5 && char.ToUpperInvariant(serial[5]) == 'B')
+            Match serial = Regex.Match(device.Value("serial") ?? "", @"\d{4}[a-zA-Z]{2}\d{3}");
+            if (serial.Success && serial.Value[5] == 'B')
                 return null;
             return device;
         }

@@ -1,5 +1,6 @@
 // Stand-in for the WinUSB API (winusb.dll) and the tonometer, for running and testing without the hardware.
 using System;
+using System.IO;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -23,8 +24,9 @@ namespace WinUSBDeviceAPI
     }
 
     /// <summary>
-    /// Talks to a <see cref="SimulatedTonometer"/> instead of winusb.dll. The device is attached when
-    /// the file named by JALMEBEX_DEVICE_FILE exists at Activate; every pipe reaches the same device.
+    /// Talks to a <see cref="SimulatedTonometer"/> instead of winusb.dll. While activated, the device is
+    /// attached when the file named by JALMEBEX_DEVICE_FILE appears and detached when it goes away (the
+    /// file is checked at Activate and then every half second); every pipe reaches the same device.
     /// </summary>
     public class WinUsbDeviceApi
     {
@@ -33,6 +35,7 @@ namespace WinUSBDeviceAPI
 
         private WinUSBDeviceAPINotification notification;
         private SimulatedTonometer device;
+        private System.Threading.Timer watcher;
 
         /// <summary>
         /// The stand-in serves a single device, so the interface GUID is not needed.
@@ -44,19 +47,46 @@ namespace WinUSBDeviceAPI
         public void Activate(WinUSBDeviceAPINotification window)
         {
             notification = window;
-            device = SimulatedTonometer.Load(Environment.GetEnvironmentVariable(SimulatedTonometer.DeviceFileVariable));
-            if (device != null)
-            {
-                device.Attach();
-                window.OnDeviceAttach();
-            }
+            Watch(null);
+            watcher = new System.Threading.Timer(Watch, null, 500, 500);
         }
 
         public void Deactivate()
         {
             notification = null;
+            if (watcher != null)
+                watcher.Dispose();
             if (device != null)
                 device.Detach();
+        }
+
+        /// <summary>
+        /// Plugs the device in when its file appears and unplugs it when the file is gone.
+        /// </summary>
+        private void Watch(object state)
+        {
+            lock (this)
+            {
+                WinUSBDeviceAPINotification listener = notification;
+                string path = Environment.GetEnvironmentVariable(SimulatedTonometer.DeviceFileVariable);
+                bool present = !string.IsNullOrEmpty(path) && File.Exists(path);
+                if (listener == null || present == (device != null))
+                    return;
+                if (present)
+                {
+                    device = SimulatedTonometer.Load(path);
+                    if (device == null)
+                        return;
+                    device.Attach();
+                    listener.OnDeviceAttach();
+                }
+                else
+                {
+                    device.Detach();
+                    device = null;
+                    listener.OnDeviceDetach();
+                }
+            }
         }
 
         public void WndProc(ref Message m)

@@ -5,6 +5,7 @@ using System.IO;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using Jalmebex.DebugUtil;
 using Jalmebex.Domain;
 using Jalmebex.Event;
 using Jalmebex.Tonometer;
@@ -15,15 +16,15 @@ using ZenneLix;
 namespace Jalmebex.Tests
 {
     /// <summary>
-    /// The manager and the device over the simulated tonometer, joined as the listener thread joins
-    /// them, without the Windows Forms notification window.
+    /// The session's manager and device over the simulated tonometer, joined as the listener thread
+    /// joins them, without the Windows Forms notification window.
     /// </summary>
     public class TonometerTests : IDisposable
     {
         private const string DeviceFile = "JALMEBEX_DEVICE_FILE";
         private readonly string oldDeviceFile = Environment.GetEnvironmentVariable(DeviceFile);
         private readonly string file = Path.GetTempFileName();
-        private readonly TonometerDevice device = new TonometerDevice(TestSession.Instance.Model);
+        private readonly TonometerDevice device = (TonometerDevice)TestSession.Instance.Device;
         private readonly List<StateCode> states = new List<StateCode>();
 
         public TonometerTests()
@@ -111,6 +112,17 @@ namespace Jalmebex.Tests
         }
 
         [Fact]
+        public void PluggedInTonometerIsReadAfterTheDebugDeviceWasInstalled()
+        {
+            TestSession.Instance.Device = new DummyTonometerDevice();
+
+            ConnectedDevice connected = Connect("serial=1501AC006", "version=0103");
+
+            Assert.Equal("1501AC006", connected.DeviceDescription.SerialNumber);
+            Assert.Same(device, TestSession.Instance.Device);
+        }
+
+        [Fact]
         public void RepliesAreParsedByTheProtocolRules()
         {
             device.DeviceController = new CannedController("24-03-05 10:20:30", "0003", "1501AX005");
@@ -125,7 +137,7 @@ namespace Jalmebex.Tests
             File.WriteAllLines(file, deviceLines);
             device.DeviceController.DeviceApi = new WinUsbDeviceApi(new Guid("3068819B-5537-4A89-BA75-0A44AF4F2302"));
             device.DeviceController.DeviceApi.Activate(new NotificationWindow(device));
-            new TonometerManager(device).OnDeviceConnected();
+            TestSession.Instance.TonometerManager.OnDeviceConnected();
             return TestSession.Instance.Model.ConnectedDevice;
         }
 

@@ -82,9 +82,10 @@ namespace Jalmebex.View
             // reading.
             if (p.Measurements.Count > 0)
             {
+                bool newPerson = !model.Persons.Exists(person => person.Id == p.Id);
                 PersonExt.UpdatePerson(p);
                 new StateEventControl().RaiseStateEvent(StateCode.TonometerMeasurementsCopied, p.Id);
-                new StateEventControl().RaiseStateEvent(StateCode.TONO_MEASUREMENTS_COPIED, p.Id, false);
+                new StateEventControl().RaiseStateEvent(StateCode.TONO_MEASUREMENTS_COPIED, p.Id, newPerson);
             }
         }
 

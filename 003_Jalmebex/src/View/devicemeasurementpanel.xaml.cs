@@ -45,6 +45,8 @@ namespace Jalmebex.View
 			stateHandler.Add(StateCode.TonometerConnected, OnTonometerConnected);
 			stateHandler.Add(StateCode.TonometerMeasurementLoaded, OnTonometerMeasurementLoaded);
 			stateHandler.Add(StateCode.TonometerAllMeasurementsLoaded, OnAllTonometerMeasurementsLoaded);
+			stateHandler.Add(StateCode.TonometerMeasurementsLoadedDebug, OnTonometerMeasurementLoaded);
+			stateHandler.Add(StateCode.TonometerMeasurementsCopiedDebug, OnAllTonometerMeasurementsLoaded);
 			stateHandler.Add(StateCode.TonometerDisconnected, OnTonometerDisconnected);
 
 			stateHandler.Add(StateCode.TonometerRegistered, OnTonometerRegistered);

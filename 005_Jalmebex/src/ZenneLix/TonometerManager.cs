@@ -16,9 +16,14 @@ namespace ZenneLix
 
         private StateEventControl eventControl = new StateEventControl();
 
+        /// <summary>
+        /// The device that reports plug-in and unplug; a debug device set as Device doesn't replace it.
+        /// </summary>
+        private readonly ITonometerDevice usbDevice;
+
         public TonometerManager(ITonometerDevice device)
         {
-            Device = device;
+            Device = usbDevice = device;
             Device.AddDeviceListener(this);
         }
         
@@ -31,6 +36,7 @@ namespace ZenneLix
         public void OnDeviceConnected()
         {
             _log.Info("Device connected");
+            Device = usbDevice;
             
             bool tooManyConnectedMeasurements = false;
             
@@ -187,8 +193,8 @@ namespace ZenneLix
         public void DetachFromDevice()
         {
             _log.Info("Detaching from device");
-            Device.RemoveDeviceListener(this);
-            Device.Dispose();
+            usbDevice.RemoveDeviceListener(this);
+            usbDevice.Dispose();
         }
 
         public void ClearMeasurements()
