@@ -164,8 +164,8 @@ public partial class MainWindow : Window
     protected override void OnPreviewMouseDown(System.Windows.Input.MouseButtonEventArgs e)
     {
         // The preview handler sees clicks before child controls handle them. Any click inside the
-        // window but outside the measurement list clears the selection.
-        if (!Wpf.FindChildByName<MeasurementList>(this, "MeasurementList").Value.IsMouseOver && this.IsMouseOver)
+        // window but outside the measurement list and the print panel clears the selection.
+        if (!Wpf.FindChildByName<MeasurementList>(this, "MeasurementList").Value.IsMouseOver && !Wpf.FindChildByName<StackPanel>(this, "PrintPanel").Value.IsMouseOver && this.IsMouseOver)
         {
             eventControl.RaiseStateEvent(StateCode.MeasurementsUnselected);
         }

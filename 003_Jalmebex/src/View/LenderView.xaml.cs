@@ -38,13 +38,13 @@ namespace Jalmebex.View
             stateHandler.Add(StateCode.PatientChanged, OnPatientChanged);
             stateHandler.Add(StateCode.PatientRemoved, OnPatientRemoved);
             // Runs before the filter is set, so the first-device fallback in UpdateDeviceList
-            // picks only a CET or TA01i device itself.
+            // picks only a JalmebexHome or TA01i device itself.
             Init();
 
             // Exclude devices that do not belong to lender
             DevicesListView.Items.Filter = p =>
             {
-                return (p as DeviceDescriptionExt).DeviceType == Domain.DeviceType.CET
+                return (p as DeviceDescriptionExt).DeviceType == Domain.DeviceType.JalmebexHome
                     || (p as DeviceDescriptionExt).DeviceType == Domain.DeviceType.TA01i;
             };
         }
@@ -77,7 +77,7 @@ namespace Jalmebex.View
             }
             else if (deviceDescriptions.Count() > 0)
             {
-                DevicesListView.SelectedItem = deviceDescriptions.FirstOrDefault(x => x.DeviceType == Domain.DeviceType.CET || x.DeviceType == Domain.DeviceType.TA01i);
+                DevicesListView.SelectedItem = deviceDescriptions.FirstOrDefault(x => x.DeviceType == Domain.DeviceType.JalmebexHome || x.DeviceType == Domain.DeviceType.TA01i);
             }
         }
 

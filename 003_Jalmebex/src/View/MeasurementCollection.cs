@@ -70,7 +70,7 @@ namespace Jalmebex.View
             {
                 Id = id,
                 TimeOfMeasurement = DateTime.Now,
-                Device = DeviceType.HomeCare,
+                Device = DeviceType.None,
                 RightEyePressureMin = Option<float?>.Empty,
                 RightEyePressureMax = Option<float?>.Empty,
                 LeftEyePressureMin = Option<float?>.Empty,

@@ -107,6 +107,8 @@ namespace Jalmebex.View
             IsEmbedded = true;
             stateHandler = new StateHandler<StateEventArgs>(this);
             stateHandler.Add(StateCode.LIST_OF_CHANGES, OnMeasurementSelectionCountChanged);
+            stateHandler.Add(StateCode.Change_to_viewmode, OnMeasurementSelectionCountChanged);
+            stateHandler.Add(StateCode.MEASUREMENT_OPEN_IN_VIEW, OnMeasurementSelectionCountChanged);
             // The handler is attached to a static event and is never detached, so every
             // constructed list keeps reacting to state events.
             StateEventControl.StateEvent += (s, e) => { stateHandler.Execute(e); };

@@ -88,8 +88,9 @@ namespace Jalmebex.View {
             CreatePersonButton.IsEnabled = PersonComboBox.Items.Count < Session.Instance.Model.MaximumNumberOfPersons;
          } else {
             // With no persons at all, the editable fields are disabled and the data context
-            // cleared so no empty binding is edited.
+            // cleared so no empty binding is edited; the list starts empty.
             SetPersonEditable(false);
+            SelectPerson();
          }
          SetCCTValuesVisible();
       }

@@ -81,8 +81,8 @@ namespace Jalmebex.View.Converter
             {
                 canvas.Children.Clear();
 
-                // Without a pro licence, TONOVET and HOMECLOUD go through the range drawing. With
-                // one, TONOVET is drawn as points with the other accurate devices.
+                // Without a pro licence, JalmebexOne and JalmebexHome go through the range drawing. With
+                // one, they are drawn as points with the other accurate devices.
                 if (!Session.Instance.Model.IsProLicense)
                 {
                     DrawJalmebexOne(canvas, items);
@@ -93,8 +93,8 @@ namespace Jalmebex.View.Converter
                 else
                 {
                     DrawAccurateJalmebexDevice(new List<DeviceType> {
-                        DeviceType.TONOVET, DeviceType.COMBINED, DeviceType.JalmebexPro, DeviceType.HOME2,
-                        DeviceType.H2, DeviceType.HOME2CLOUD, DeviceType.HOMECLOUD
+                        DeviceType.JalmebexOne, DeviceType.COMBINED, DeviceType.JalmebexPro, DeviceType.HOME2,
+                        DeviceType.H2, DeviceType.HOME2CLOUD, DeviceType.JalmebexHome
                     }, canvas, items);
                 }
 
@@ -180,7 +180,7 @@ namespace Jalmebex.View.Converter
         }
 
         /// <summary>
-        /// Draws ranges for TONOVET and HOMECLOUD only. Starts and ends are collected apart, so
+        /// Draws ranges for JalmebexOne and JalmebexHome only. Starts and ends are collected apart, so
         /// each eye gets two lines, one through its lower bounds and one through its upper bounds.
         /// Readings with &gt; or &lt; are left out.
         /// </summary>
@@ -203,8 +203,8 @@ namespace Jalmebex.View.Converter
                 var shape = m.Shape;
                 switch (m.Device)
                 {
-                    case DeviceType.TONOVET:
-                    case DeviceType.HOMECLOUD:
+                    case DeviceType.JalmebexOne:
+                    case DeviceType.JalmebexHome:
                         if (!m.LeftEyePressureText.Contains(">") && !m.LeftEyePressureText.Contains("<"))
                         {
                             shape.LeftEyeRange(center).ForEach(e =>

@@ -22,10 +22,6 @@ namespace Jalmebex.Domain
         HOME2 = 14,
         H2 = 15,
         HOME2CLOUD = 16,
-        HOMECLOUD = 17,
-        TONOVET = 18,
-        CET = 19,
         TA01i = 20,
-        HomeCare = 21,
     }
 }
