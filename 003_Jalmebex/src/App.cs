@@ -94,6 +94,7 @@ namespace Jalmebex
         private void Current_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
         {
             HandleUnexpectedError("Unhandled dispatcher exception occured", e.Exception);
+            e.Handled = true;
         }
 
         [STAThread]

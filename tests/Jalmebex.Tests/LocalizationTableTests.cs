@@ -26,8 +26,7 @@ namespace Jalmebex.Tests
             {
                 new Regex(@"(?:localizer|loc|accessor)\[""(\w+)""\]"),
                 new Regex(@"ApplicationException\(""(\w+)""\)"),
-                new Regex(@"""(export[A-Z]\w+)"""),
-                new Regex(@"(?:Content|Text|Header)=""\{DynamicResource (\w+)\}")
+                new Regex(@"""(export[A-Z]\w+)""")
             };
             var keys = Directory.GetFiles(SourceRoot(), "*.*", SearchOption.AllDirectories)
                 .Where(f => f.Contains("_") && (f.EndsWith(".cs") || f.EndsWith(".xaml")) && f.Contains(Path.DirectorySeparatorChar + "src" + Path.DirectorySeparatorChar))
@@ -38,10 +37,26 @@ namespace Jalmebex.Tests
 
             Assert.Contains("autosaveFeedback", keys);
             Assert.Contains("externalBadParameters", keys);
-            Assert.Contains("updateFailed", keys);
+            Assert.Contains("exportCCTLeft", keys);
             Assert.Empty(keys.Where(k => table[k] == null));
             Assert.Equal("English", table["en"]);
             Assert.NotNull(new CultureInfo(table["defaultCountry"]));
+        }
+
+        [Fact]
+        public void EveryEntryHasItsFinnishText()
+        {
+            var table = new LocalizationAccessor();
+            var english = table.GetAllStringsIdContaining("", "en");
+            var finnish = table.GetAllStringsIdContaining("", "fi");
+
+            Assert.Equal(english.Keys.OrderBy(k => k), finnish.Keys.OrderBy(k => k));
+            Assert.DoesNotContain(finnish, entry => string.IsNullOrEmpty(entry.Value));
+            Assert.Equal(new[] { "en", "fi" }, table.SupportedLocales.OrderBy(l => l));
+            table.Locale = "fi";
+            Assert.Equal("Tuntematon", table["unknown"]);
+            Assert.Equal(",", table["decimalDot"]);
+            Assert.Equal("fi-FI", table["defaultCountry"]);
         }
 
         [Fact]

@@ -57,7 +57,8 @@ namespace Jalmebex.View
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(LocaleChanged));
             };
             this.DataContext = new ModelExt();
-            UpdateLenderViewStatus();
+            // Posted, so the main window that is still building this view hears it.
+            this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(UpdateLenderViewStatus));
         }
 
         public void LocaleChanged()

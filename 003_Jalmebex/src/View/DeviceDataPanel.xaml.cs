@@ -353,6 +353,10 @@ namespace Jalmebex.View
 
         private void OnTonometerRegistered(StateEventArgs e)
         {
+            // Before a description is shown there is nothing to lock; SetDeviceDataContext locks
+            // the fields once it is set.
+            if (DeviceDataGrid.DataContext == null)
+                return;
             // Only a pro licence with a locally entered registration stays editable after
             // registration.
             if (Session.Instance.Model.IsProLicense
