@@ -71,7 +71,7 @@ namespace Jalmebex
                     return;
                 }
                 
-                // ProvidedExtraData is only created for CHANGE_ID. OVERWRITE leaves it as it was.
+                // ProvidedExtraData is only created for ChangeId. Overwrite leaves it as it was.
                 this.ProvidedExtraData = new PatientMatchingExtraData();
                 this.ProvidedExtraData.NewPersonalIdForChangeId = this.txtChangeId.Text;
                 this.SelectedAction = ExternalPatientActionType.ChangeId;
@@ -91,7 +91,7 @@ namespace Jalmebex
 
         private void btnQuit_Click(object sender, RoutedEventArgs e)
         {
-            // Quit always reports ABORT, so callers can tell it apart from closing the window
+            // Quit always reports Quit, so callers can tell it apart from closing the window
             // another way.
             this.SelectedAction = ExternalPatientActionType.Quit;
             this.Close();

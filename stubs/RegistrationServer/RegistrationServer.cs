@@ -33,38 +33,38 @@ namespace RegistrationServer
             "ownertype", "contact", "name", "reseller_id", "telephone", "notes"
         };
 
-        private readonly HttpListener _listener = new HttpListener();
-        private readonly string _folder;
-        private readonly Dictionary<string, Dictionary<string, string>> _registrations = new Dictionary<string, Dictionary<string, string>>();
-        private readonly List<FirmwareEvent> _firmwareEvents = new List<FirmwareEvent>();
+        private readonly HttpListener listener = new HttpListener();
+        private readonly string folder;
+        private readonly Dictionary<string, Dictionary<string, string>> registrations = new Dictionary<string, Dictionary<string, string>>();
+        private readonly List<FirmwareEvent> firmwareEvents = new List<FirmwareEvent>();
 
         public RegistrationServer(int port, string folder)
         {
-            _folder = folder;
+            this.folder = folder;
             BaseUrl = "http://127.0.0.1:" + port;
-            _listener.Prefixes.Add(BaseUrl + "/");
+            listener.Prefixes.Add(BaseUrl + "/");
         }
 
         public string BaseUrl { get; private set; }
 
         public IReadOnlyList<FirmwareEvent> FirmwareEvents
         {
-            get { lock (_firmwareEvents) { return _firmwareEvents.ToList(); } }
+            get { lock (firmwareEvents) { return firmwareEvents.ToList(); } }
         }
 
         public void Start()
         {
-            _listener.Start();
-            _listener.BeginGetContext(OnContext, null);
+            listener.Start();
+            listener.BeginGetContext(OnContext, null);
         }
 
         public void Stop()
         {
-            if (_listener.IsListening)
+            if (listener.IsListening)
             {
-                _listener.Stop();
+                listener.Stop();
             }
-            _listener.Close();
+            listener.Close();
         }
 
         public void Dispose()
@@ -77,10 +77,10 @@ namespace RegistrationServer
             HttpListenerContext context;
             try
             {
-                context = _listener.EndGetContext(asyncResult);
-                _listener.BeginGetContext(OnContext, null);
+                context = listener.EndGetContext(asyncResult);
+                listener.BeginGetContext(OnContext, null);
             }
-            catch (Exception e) when (e is HttpListenerException || e is ObjectDisposedException || e is InvalidOperationException)
+            catch (Exception)
             {
                 return; // listener stopped
             }
@@ -106,22 +106,24 @@ namespace RegistrationServer
             if (post && path == "/register")
             {
                 Dictionary<string, string> form = ReadForm(request);
-                if (!form.TryGetValue("serial_no", out string serial) || serial.Length == 0)
+                string serial;
+                if (!form.TryGetValue("serial_no", out serial) || serial.Length == 0)
                 {
                     Reply(context, 400, "error");
                     return;
                 }
-                Dictionary<string, string> stored = RegistrationFields.ToDictionary(f => f, f => form.TryGetValue(f, out string v) ? v : "");
-                lock (_registrations) { _registrations[serial] = stored; }
+                Dictionary<string, string> stored = RegistrationFields.ToDictionary(f => f, f => form.ContainsKey(f) ? form[f] : "");
+                lock (registrations) { registrations[serial] = stored; }
                 Reply(context, 200, "{\"result\":\"ok\"}");
             }
             else if (post && path == "/query-registration")
             {
                 Dictionary<string, string> form = ReadForm(request);
                 Dictionary<string, string> stored = null;
-                lock (_registrations)
+                string serial;
+                lock (registrations)
                 {
-                    if (form.TryGetValue("serial_no", out string serial) && _registrations.TryGetValue(serial, out stored))
+                    if (form.TryGetValue("serial_no", out serial) && registrations.TryGetValue(serial, out stored))
                     {
                         stored = new Dictionary<string, string>(stored);
                     }
@@ -144,11 +146,11 @@ namespace RegistrationServer
             }
             else if (get && path.StartsWith("/updates/"))
             {
-                ServeFile(context, Path.Combine(_folder, "updates", Path.GetFileName(path)), "application/octet-stream");
+                ServeFile(context, Path.Combine(folder, "updates", Path.GetFileName(path)), "application/octet-stream");
             }
             else if (get && path.StartsWith("/release_notes/") && path.EndsWith(".txt"))
             {
-                ServeFile(context, Path.Combine(_folder, "release_notes", Path.GetFileName(path)), "text/plain; charset=utf-8");
+                ServeFile(context, Path.Combine(folder, "release_notes", Path.GetFileName(path)), "text/plain; charset=utf-8");
             }
             else if (get && path == "/add-device-firmware-event")
             {
@@ -160,7 +162,7 @@ namespace RegistrationServer
                     Reply(context, 200, "error");
                     return;
                 }
-                lock (_firmwareEvents) { _firmwareEvents.Add(new FirmwareEvent { SerialNumber = serial, Version = version, Event = ev }); }
+                lock (firmwareEvents) { firmwareEvents.Add(new FirmwareEvent { SerialNumber = serial, Version = version, Event = ev }); }
                 Reply(context, 200, "OK");
             }
             else
@@ -171,13 +173,14 @@ namespace RegistrationServer
 
         private string QueryUpdate(string type, string currentVersion, string operatingSystemVersion)
         {
+            Version current;
             if (String.IsNullOrEmpty(type) || String.IsNullOrEmpty(operatingSystemVersion)
-                || !Version.TryParse(currentVersion ?? "", out Version current))
+                || !Version.TryParse(currentVersion ?? "", out current))
             {
                 return "error";
             }
 
-            string updates = Path.Combine(_folder, "updates");
+            string updates = Path.Combine(folder, "updates");
             FileInfo newestFile = null;
             Version newest = current;
             string newestText = null;
@@ -186,7 +189,8 @@ namespace RegistrationServer
                 foreach (FileInfo file in new DirectoryInfo(updates).GetFiles(type + "_*"))
                 {
                     string versionText = Path.GetFileNameWithoutExtension(file.Name).Substring(type.Length + 1);
-                    if (Version.TryParse(versionText, out Version version) && version > newest)
+                    Version version;
+                    if (Version.TryParse(versionText, out version) && version > newest)
                     {
                         newest = version;
                         newestFile = file;

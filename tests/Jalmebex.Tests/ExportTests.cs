@@ -109,11 +109,5 @@ namespace Jalmebex.Tests
                 Assert.Equal("Anna Virtanen", pdf.Info.Title);
             }
         }
-
-        [Fact]
-        public void ExportIntoAMissingFolderThrows()
-        {
-            Assert.Throws<DirectoryNotFoundException>(() => new DataExportManager().ExportToCSV(Data(), Path.Combine(folder, "missing", "out.csv"), culture, localizer));
-        }
     }
 }

@@ -97,6 +97,7 @@ namespace Jalmebex.Tests
 
             Task update = Task.Run(() => device.UpdateDeviceSoftware(":0400000001020304F2\r\n:04000400A0B0C0D0F4\r\n:00000001FF\r\n"));
             Assert.Same(update, await Task.WhenAny(update, Task.Delay(10000)));
+            await update;
 
             Assert.True(device.DeviceController.IsConnected);
             Assert.Equal("1501AC004", device.GetSerialNumber());

@@ -9,6 +9,7 @@ using Kinet;
 namespace Jalmebex.DomainExt
 {
     using System.Collections.Generic;
+
     /// <summary>
     /// Turns one measurement's pressures into chart shapes. X grows with pressure by
     /// MeasurementStatics.PlotAreaScale, and Y is chosen by the caller.

@@ -28,7 +28,7 @@ namespace Jalmebex.View
 
         /// <summary>
         /// This is the number of failed connection attempts after which failures are reported as
-        /// NotConnected.
+        /// ConnectionFailure.
         /// </summary>
         private const int MAX_TRIAL_COUNT = 3;
         /// <summary>
@@ -179,7 +179,7 @@ namespace Jalmebex.View
                 _log.Info("Device could not be registered: " + (ex.Response == null ? "No connection." : "Unknown web error."));
 
                 // Once the counter reaches MAX_TRIAL_COUNT (3), every later web failure is
-                // reported as NotConnected and no longer counted.
+                // reported as ConnectionFailure and no longer counted.
                 if (Session.Instance.Model.RegisterTrialCount >= MAX_TRIAL_COUNT)
                 {
                     eventControl.RaiseStateEvent(StateCode.RegistrationFailed, StateReasonCode.ConnectionFailure);
@@ -273,7 +273,7 @@ namespace Jalmebex.View
                     }
 
                     // Here the test is strictly greater than, so a fourth failed attempt is needed
-                    // before NotConnected is reported. RegisterDevice uses greater than or equal
+                    // before ConnectionFailure is reported. RegisterDevice uses greater than or equal
                     // instead.
                     if (Session.Instance.Model.RegisterTrialCount > MAX_TRIAL_COUNT)
                     {

@@ -10,6 +10,7 @@ using System.Windows.Controls;
 namespace Jalmebex.View
 {
     using System.Collections.Generic;
+
     /// <summary>
     /// Keeps display items in step with Originals: every add and remove is made in both lists.
     /// </summary>

@@ -17,6 +17,7 @@ using ScrollBarVisibility = System.Windows.Controls.ScrollBarVisibility;
 namespace Jalmebex.View
 {
     using System.Collections.Generic;
+
     public partial class MeasurementList
     {
         static Localizer localizer = new Localizer();

@@ -138,7 +138,7 @@ namespace Jalmebex.View {
             CollectionViewSource.GetDefaultView(PersonComboBox.ItemsSource).Refresh();
          }
          // Changes to PersonData or PersonDataUnderline only affect the display text; reacting to
-         // them would rewrite the search box and raise PERSON_CHANGED while the user is typing a
+         // them would rewrite the search box and raise PatientChanged while the user is typing a
          // filter.
          if(!args.PropertyName.Contains("PersonData")) {
             UpdateSearchBoxText();
@@ -151,12 +151,12 @@ namespace Jalmebex.View {
 
       private void OnPatientChanged(StateEventArgs args) {
          // Events this view raised itself are skipped; the PersonExt already holds the edit, and
-         // refreshing it would fire PropertyChanged again and raise another PERSON_CHANGED.
+         // refreshing it would fire PropertyChanged again and raise another PatientChanged.
          if(args.Sender.IsEmpty || args.Sender.Value != this) {
             ObservableCollection<PersonExt> persons = GetPersonList();
             PersonExt personChanged = persons.FirstOrDefault(p => p.Id == args.PersonId.Value);
             // The handler is detached while the wrapper reloads from the model, so the reload does
-            // not raise PERSON_CHANGED back out. The lookup expects the person to be in the list;
+            // not raise PatientChanged back out. The lookup expects the person to be in the list;
             // a missing id gives null here.
             personChanged.PropertyChanged -= OnPersonPropertyChanged;
             personChanged.RefreshFromModel();
@@ -346,7 +346,7 @@ namespace Jalmebex.View {
       private void OnNewPerson(object sender, RoutedEventArgs e) {
          SetPersonEditable(true);
          // The new person is stored in the model before it is added to the combo box, so handlers
-         // of NEW_PERSON_ADDED find it by id.
+         // of NewPatientAdded find it by id.
          PersonExt person = PersonExt.MakeNewPatientExt(1);
          person.PropertyChanged += OnPersonPropertyChanged;
          Session.Instance.Model.UpdatePerson(person.Person);

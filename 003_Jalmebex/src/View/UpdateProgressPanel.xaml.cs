@@ -41,7 +41,7 @@ namespace Jalmebex.View
         }
 
         /// <summary>
-        /// Runs on the worker thread. Any exception is turned into LINK_SOFTWARE_UPDATE_ERROR
+        /// Runs on the worker thread. Any exception is turned into JalmebexUpdateDownloadFailed
         /// instead of escaping the thread, so callers learn the outcome only from state events.
         /// </summary>
         public void UpdateDeviceWorker()
@@ -50,7 +50,7 @@ namespace Jalmebex.View
             try
             {
                 String fileImagePath = Session.Instance.UpdateManager.DownloadLinkUpdate(updatePackage);
-                // The downloaded image path travels with the DONE event.
+                // The downloaded image path travels with the JalmebexUpdateDownloaded event.
                 eventControl.RaiseStateEvent(StateCode.JalmebexUpdateDownloaded, fileImagePath);
             }
             catch (Exception)

@@ -162,7 +162,7 @@ namespace Jalmebex.View
 		private void OnTonometerRegistrationFailed(StateEventArgs args)
 		{
 			// Only these three reasons change the labels; any other reason only hides the
-			// check-failed label below. Integration hides every registration message.
+			// check-failed label below. NonFailure hides every registration message.
 			switch (args.Reason)
 			{
 				case StateReasonCode.General:

@@ -22,17 +22,13 @@ namespace ZenneLix
         private static readonly ILog _log = LogManager.GetLogger(typeof(DataExportManager));
 
         // Localization keys of the CSV columns and PDF labels, in CSV column order.
-        private static readonly string[] _columnKeys = new[]
+        private static readonly string[] columnKeys = new[]
         {
             "exportName", "exportPersonalId", "exportDate", "exportTime", "exportMeasurer", "exportDevice",
             "exportRightPressure", "exportRightAttitude", "exportRightConditions",
             "exportLeftPressure", "exportLeftAttitude", "exportLeftConditions",
             "exportCCTRight", "exportCCTLeft"
         };
-
-        public DataExportManager()
-        {
-        }
 
         public void ExportToGDT(ExportData data, string fileName, LocalizationAccessor localizer)
         {
@@ -64,7 +60,7 @@ namespace ZenneLix
             _log.Info("Exporting CSV: " + fileName);
             string separator = ci.TextInfo.ListSeparator;
             StringBuilder csv = new StringBuilder();
-            csv.Append(CsvLine(_columnKeys.Select(key => Label(localizer, key)), separator));
+            csv.Append(CsvLine(columnKeys.Select(key => Label(localizer, key)), separator));
             foreach (ExportMeasurementData m in data.Measurements)
             {
                 csv.Append(CsvLine(new[]
@@ -158,7 +154,7 @@ namespace ZenneLix
                                 y += 20;
                             }
                         }
-                        DrawRow(gfx, columns.Select(c => Label(localizer, _columnKeys[c])).ToArray(), widths, headFont, margin, y);
+                        DrawRow(gfx, columns.Select(c => Label(localizer, columnKeys[c])).ToArray(), widths, headFont, margin, y);
                         gfx.DrawLine(XPens.Black, margin, y + 4, margin + widths.Sum(), y + 4);
                         y += rowHeight + 4;
                     }

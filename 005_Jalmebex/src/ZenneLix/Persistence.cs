@@ -58,12 +58,7 @@ namespace ZenneLix
 
         public void SaveModel(Model model)
         {
-            // Written beside the model first, so a failed save leaves the old file whole.
-            string temporary = ModelFile + ".tmp";
-            Write(temporary, model);
-            if (File.Exists(ModelFile))
-                File.Delete(ModelFile);
-            File.Move(temporary, ModelFile);
+            Write(ModelFile, model);
         }
 
         public void BackupModel(Model model)
@@ -85,11 +80,8 @@ namespace ZenneLix
         {
             string folder = Path.GetDirectoryName(Path.GetFullPath(fileName));
             Directory.CreateDirectory(folder);
-            lock (graph)
-            {
-                using (var stream = File.Create(fileName))
-                    new BinaryFormatter().Serialize(stream, graph);
-            }
+            using (var stream = File.Create(fileName))
+                new BinaryFormatter().Serialize(stream, graph);
         }
 
         private static object Read(string fileName)

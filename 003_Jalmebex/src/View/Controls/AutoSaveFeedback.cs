@@ -18,7 +18,7 @@ namespace Jalmebex.View.Controls
             InitializeComponent();
             stateHandler = new StateHandler<StateEventArgs>(this);
             stateHandler.Add(StateCode.ModelSaved, OnModelSaved);
-            // Only MODEL_SAVED is handled. It reveals the notice and stamps it.
+            // Only ModelSaved is handled. It reveals the notice and stamps it.
             StateEventControl.StateEvent += (s, e) => stateHandler.Execute(e);
 
             localizer.PropertyChanged += (s, e) => {

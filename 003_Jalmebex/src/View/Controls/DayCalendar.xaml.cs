@@ -64,7 +64,8 @@ namespace Jalmebex.View.Controls
         {
             selectedDate = date;
             FillMonth();
-            PropertyChanged?.Invoke(this, new PropertyChangedEventArgs("SelectedDay"));
+            if (PropertyChanged != null)
+                PropertyChanged(this, new PropertyChangedEventArgs("SelectedDay"));
         }
 
         private void FillMonth()

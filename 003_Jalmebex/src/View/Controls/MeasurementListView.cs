@@ -14,6 +14,7 @@ using System.Windows.Controls.Primitives;
 namespace Jalmebex.View.Controls
 {
     using System.Collections.Generic;
+
     /// <summary>
     /// Selection and edit mode live in the MeasurementExt IsSelected and IsInEditMode flags.
     /// UnselectAll clears the base ListView selection whenever those flags are cleared.

@@ -6,6 +6,7 @@ using Kinet;
 namespace Jalmebex.Domain
 {
     using System.Collections.Generic;
+
     public class TonometerMeasurementConverter
     {
         /// <summary>
