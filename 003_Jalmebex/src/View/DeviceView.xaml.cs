@@ -25,7 +25,7 @@ namespace Jalmebex.View
             stateHandler.Add<StateEventArgs>(StateCode.HideDeviceDataModifyPanel, OnHideDeviceDataModifyPanel);
             stateHandler.Add<StateEventArgs>(StateCode.TonometerNotRegistered, OnTonometerNotRegistered);
             stateHandler.Add<StateEventArgs>(StateCode.TonometerConnected, OnTonometerConnected);
-            stateHandler.Add<StateEventArgs>(StateCode.TONOMETER_REGISTERED_LOCALLY, OnTonometerRegisteredLocally);
+            stateHandler.Add<StateEventArgs>(StateCode.DeviceDataSaved, OnTonometerRegisteredLocally);
             stateHandler.Add<StateEventArgs>(StateCode.TonometerRegistered, OnTonometerRegistered);
 
             StateEventControl.StateEvent += (s, e) =>

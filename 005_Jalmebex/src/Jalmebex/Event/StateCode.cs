@@ -38,7 +38,6 @@ namespace Jalmebex.Event
         TonometerNotRegistered,
         TonometerReadyForUpdate,
         TonometerRegistered,
-        TONOMETER_REGISTERED_LOCALLY,
         TonometerUpdateCompleted,
         TonometerUpdateFailed,
         TONO_MEASUREMENTS_COPIED,
