@@ -78,6 +78,13 @@ namespace Jalmebex.Tests
             Assert.Equal(24f, adjusted.RightEyePressureMax.Value);
             Assert.Equal(20f, adjusted.LeftEyePressure.Value);
             Assert.Equal(20f, measurement.RightEyePressure.Value);
+
+            // A thick cornea can push a reading below 5, into the first band.
+            var low = Convert(false, Reading(0, Eye.Right, 6, DeviceType.JalmebexOne), Reading(1, Eye.Left, 6, DeviceType.JalmebexOne))[0];
+            var lowAdjusted = TonometerMeasurementConverter.ConvertToCctAdjustedMeasurement(low, 600, 600, false);
+            Assert.Equal(5f, lowAdjusted.RightEyePressureMax.Value);
+            Assert.Equal(5f, lowAdjusted.LeftEyePressureMax.Value);
+            Assert.Equal("<5", TonometerMeasurementConverter.GetPressureText(DeviceType.JalmebexOne, false, lowAdjusted.LeftEyePressure, lowAdjusted.LeftEyePressureMin, lowAdjusted.LeftEyePressureMax));
         }
 
         [Fact]

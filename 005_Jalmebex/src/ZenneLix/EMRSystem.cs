@@ -113,7 +113,7 @@ namespace ZenneLix
                     matching = true;
                     foreach (string name in parts)
                     {
-                        if (!Array.Exists(partsExt, n => n == name))
+                        if (partsExt.Count(n => n == name) != parts.Count(n => n == name))
                         {
                             matching = false;
                             break;

@@ -422,6 +422,9 @@ namespace Jalmebex.Domain
             if (m.LeftEyePressure.IsNotEmpty && (m.LeftEyePressureMin.IsNotEmpty && m.LeftEyePressureMax.IsNotEmpty))
             {
                 int index = FindPressureIntervalIndex((float)m.LeftEyePressure.Value);
+                // Values below 5 are mapped to the first band, giving no min and a max of 5.
+                if (index == -1)
+                    index++;
                 if (index > 0)
                 {
                     m.LeftEyePressureMin = Opt.make((float?)pressureIntervals[index - 1]);
@@ -442,6 +445,9 @@ namespace Jalmebex.Domain
             if (m.RightEyePressure.IsNotEmpty && (m.RightEyePressureMin.IsNotEmpty && m.RightEyePressureMax.IsNotEmpty))
             {
                 int index = FindPressureIntervalIndex((float)m.RightEyePressure.Value);
+                // Values below 5 are mapped to the first band, giving no min and a max of 5.
+                if (index == -1)
+                    index++;
                 if (index > 0)
                 {
                     m.RightEyePressureMin = Opt.make((float?)pressureIntervals[index - 1]);

@@ -425,12 +425,12 @@ namespace Jalmebex.Tonometer {
 						// Leaving TA01 mode makes the getters query the device instead of the
 						// session.
 						Session.Instance.Model.IsTA01Mode = false;  // jalmeBex connect. ta01mode set to false.
-						foreach (TonometerListener listener in deviceListeners) {
+						foreach (TonometerListener listener in deviceListeners.ToArray()) {
 							listener.OnDeviceConnected();
 						}
 					}
 					else {
-						foreach (TonometerListener listener in deviceListeners) {
+						foreach (TonometerListener listener in deviceListeners.ToArray()) {
 							listener.OnDeviceDisconnected();
 						}
 					}
