@@ -21,6 +21,8 @@ namespace WinUSBDevice
             {
                 components.Dispose();
             }
+            if( disposing && NotificationWindow != null && deviceGuid != Guid.Empty )
+                WinUSBNotificationWindow.NotifierDestroy( ref NotificationWindow );
             base.Dispose( disposing );
         }
 
@@ -65,9 +67,9 @@ namespace WinUSBDevice
 		/// </summary>
         ~WinUSBDevice()
         {
-            // The finalizer tears down the notification window when one is still set, including a
-            // window borrowed through SharedDevice.
-            if( NotificationWindow != null )
+            // The finalizer tears down the notification window when this component created it; a
+            // window borrowed through SharedDevice belongs to the other component.
+            if( NotificationWindow != null && deviceGuid != Guid.Empty )
                 WinUSBNotificationWindow.NotifierDestroy(ref NotificationWindow );
         }
         #endregion
@@ -170,8 +172,7 @@ namespace WinUSBDevice
 
 	    /// <summary>
 	    /// Setting this to itself or to the current value does nothing. Outside design mode the
-	    /// switch happens only when a shared device was already set and the new one already has a
-	    /// window.
+	    /// switch happens only when the new one is set and already has a window.
 	    /// </summary>
 	    public WinUSBDevice SharedDevice
 	    {
@@ -186,9 +187,9 @@ namespace WinUSBDevice
 				    if( DesignMode )
 				    {
 					    sharedDevice		= value;
-					    DeviceGuid		= Guid.Empty;
+					    deviceGuid		= Guid.Empty;
 				    }
-				    else if( sharedDevice != null && null != value.NotificationWindow )
+				    else if( value != null && null != value.NotificationWindow )
 				    {
 					    if( NotificationWindow != null )
 					    {
@@ -201,10 +202,9 @@ namespace WinUSBDevice
 						    WinUSBNotificationWindow.NotifierDestroy( ref NotificationWindow );
 					    }
 
-					    // Clearing the GUID here changes nothing, since DeviceGuid ignores an
-					    // empty value outside design mode; the field is cleared only if it was
-					    // already empty.
-					    DeviceGuid			= Guid.Empty;
+					    // The field is cleared directly, since DeviceGuid ignores an empty value
+					    // outside design mode.
+					    deviceGuid			= Guid.Empty;
 					    sharedDevice		= value;
 					    // The borrowed window belongs to the other component, so this one
 					    // registers its handlers on it but never creates it.
