@@ -29,7 +29,7 @@ namespace Kinet {
     public static readonly Semigroup<string> String = Semigroup<string>.semigroup((x, y) => x + y);
 
     /// The StringBuilder concatenation semigroup.
-    public static readonly Semigroup<StringBuilder> StringBuilder = Semigroup<StringBuilder>.semigroup((x, y) => x.Append(y));
+    public static readonly Semigroup<StringBuilder> StringBuilder = Semigroup<StringBuilder>.semigroup((x, y) => new StringBuilder().Append(x).Append(y));
 
     /// The endo-function semigroup
     public static Semigroup<Func<A, A>> Endo<A>() {

@@ -399,7 +399,7 @@ namespace Kinet {
     /// </summary>
     public Stream<C> ZipWith<B, C>(Stream<B> bs, Func<A, B, C> f) {
       // The result is as long as the shorter stream: zipping 3 elements with 5 gives 3.
-      return IsEmpty || bs.IsEmpty ? Stream<C>.Empty : f(Head, bs.Head) + Tail.ZipWith(bs.Tail, f);
+      return IsEmpty || bs.IsEmpty ? Stream<C>.Empty : Stream<C>.Cons(() => f(Head, bs.Head), () => Tail.ZipWith(bs.Tail, f));
     }
 
     /// <summary>

@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Text;
 using Kinet;
 using Xunit;
 
@@ -39,6 +40,9 @@ namespace Jalmebex.Tests
             Assert.Equal(new[] { 1, 2, 3, 4 }, Monoids.List<int>().SumLeft(xs + (ys + List<List<int>>.Empty).Head + List<List<int>>.Empty).ToArray());
             Assert.True(List<int>.Empty.SafeHead.IsEmpty);
             Assert.Equal(2, xs.SafeTail.Value.Head);
+            var builders = new StringBuilder("a") + (new StringBuilder("b") + List<StringBuilder>.Empty);
+            Assert.Equal("ab", Monoids.StringBuilder.SumLeft(builders).ToString());
+            Assert.Equal("", Monoids.StringBuilder.Zero.ToString());
         }
 
         [Fact]
@@ -69,6 +73,7 @@ namespace Jalmebex.Tests
             var s = Stream<int>.stream(1, 2, 3);
             Assert.Equal(3, s.Length);
             Assert.Equal(new[] { 3, 2, 1 }, s.Reverse().ToArray());
+            Assert.Equal(new[] { 3, 3 }, 1.StreamRepeat().ZipWith(2.StreamRepeat(), (a, b) => a + b).Take(2).ToArray());
         }
 
         [Fact]
