@@ -39,7 +39,10 @@ namespace DalvaTix
                 // tables.
                 if (resourceName.Contains(".Localizations."))
                 {
-                    this.LoadLocalizationStream(resourceAssembly.GetManifestResourceStream(resourceName));
+                    using (Stream stream = resourceAssembly.GetManifestResourceStream(resourceName))
+                    {
+                        this.LoadLocalizationStream(stream);
+                    }
                 }
             }
 
