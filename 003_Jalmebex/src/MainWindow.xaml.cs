@@ -76,9 +76,11 @@ public partial class MainWindow : Window
         {
             ExternalPatientSelection wnd = new ExternalPatientSelection();
             // Brings the modal patient dialog back to the front whenever the main window is
-            // activated, so it is not hidden behind it.
-            this.Activated += (s, o) => wnd.Activate();
+            // activated, so it is not hidden behind it, until the dialog is closed.
+            EventHandler activateDialog = (s, o) => wnd.Activate();
+            this.Activated += activateDialog;
             wnd.ShowDialog();
+            this.Activated -= activateDialog;
 
             // Closing the dialog without a choice counts as closing the program. The return skips
             // the tonometer initialisation below.

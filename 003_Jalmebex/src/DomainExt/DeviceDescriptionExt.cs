@@ -25,7 +25,7 @@ namespace Jalmebex.DomainExt
         public Dictionary<string, string> internalCountryNames;
         private DeviceDescription deviceDescription;
         private bool isEditable;
-        private bool isNotEditable;
+        private bool isNotEditable = true;
         private LoanExt loanExt;
 
         public DeviceDescriptionExt(DeviceDescription deviceDescription)
@@ -42,6 +42,8 @@ namespace Jalmebex.DomainExt
             {
                 internalCountryNames = GetLocalizedCountryNames("en");
                 CountryNames = GetLocalizedCountryNames(null);
+                // The rebuilt tables get the placeholder of an unknown stored country again.
+                UpdateInvalidCountryNames(deviceDescription.Country);
                 OnPropertyChanged("CountryNames");
                 RequiredPropertyChanged();
             };
@@ -78,9 +80,9 @@ namespace Jalmebex.DomainExt
         {
             get
             {
-                // True only when both flags are false. The IsEditable setter always sets them to
-                // opposite values, so this becomes false once IsEditable has been set.
-                return !isEditable && !isNotEditable;
+                // True until a flag is set. The IsEditable setter always sets the two to opposite
+                // values.
+                return isNotEditable;
             }
             set
             {

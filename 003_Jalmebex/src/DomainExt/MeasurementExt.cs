@@ -4,6 +4,7 @@ using Jalmebex.Util;
 using Kinet;
 using System.Windows.Controls;
 using System.Collections.Generic;
+using System.ComponentModel;
 using System.Windows;
 using ZenneLix;
 using System.Linq;
@@ -50,9 +51,9 @@ namespace Jalmebex.DomainExt
 
             this.Shape = new ShapeHelper(adjustedMeasurement);
 
-            // Each instance subscribes to the shared static localizer and never unsubscribes. The
-            // handler keeps this object alive for as long as the localizer lives.
-            localizer.PropertyChanged += (s, e) =>
+            // Each instance listens to the shared static localizer through a weak event, so rows
+            // of a list that was reloaded can be collected.
+            PropertyChangedEventManager.AddHandler(localizer, (s, e) =>
                 {
                     OnPropertyChanged("Date");
                     OnPropertyChanged("DateEditable");
@@ -65,7 +66,7 @@ namespace Jalmebex.DomainExt
                     OnPropertyChanged("LeftEyeDeviceAttitude");
                     OnPropertyChanged("RightEyeDeviceAttitude");
                     OnPropertyChanged("DateAndDeviceOrderer");
-                };
+                }, String.Empty);
 
             Owner = owner;
         }
@@ -273,7 +274,7 @@ namespace Jalmebex.DomainExt
                 OnPropertyChanged("Date");
                 OnPropertyChanged("Year");
                 OnPropertyChanged("DateAndDeviceOrderer");
-                OnPropertyChanged("DateTimeEditableString");
+                OnPropertyChanged("DateEditableString");
 
                 NeedsSorting = true;
                 ExecUpdateCanvas();
@@ -297,7 +298,7 @@ namespace Jalmebex.DomainExt
                 if (d != Timestamp)
                 {
                     Timestamp = d;
-                    OnPropertyChanged("DateTimeEditableString");
+                    OnPropertyChanged("DateEditableString");
                     OnPropertyChanged("Timestamp");
                     OnPropertyChanged("Date");
                     OnPropertyChanged("Year");

@@ -78,8 +78,13 @@ namespace Jalmebex.DomainExt
             {
                 personalId = value;
                 IsDuplicatePerson = CheckDuplicate();
+                // A name held back as a duplicate goes to the domain Person with the PersonalId
+                // once the pair is unique.
                 if (!IsDuplicatePerson)
+                {
                     p.PersonalId = value;
+                    p.Name = Name;
+                }
                 OnPropertyChanged("PersonalId");
                 OnPropertyChanged("PersonData");
             } 
@@ -156,7 +161,9 @@ namespace Jalmebex.DomainExt
             get
             {
                 // Returns the matched slice in PersonData's own casing, e.g. "Cd". An empty
-                // underline gives "". The underline text must occur in PersonData.
+                // underline, or one that PersonData no longer contains, gives "".
+                if (PersonData.ToLower().IndexOf(personDataUnderLine.ToLower()) < 0)
+                    return "";
                 return PersonData.Substring(PersonData.ToLower().IndexOf(personDataUnderLine.ToLower()), personDataUnderLine.Length);
             }
             set
@@ -250,13 +257,13 @@ namespace Jalmebex.DomainExt
         {
             PersonExt other = obj as PersonExt;
             // Sort order: null names go last, then names starting with "-" (placeholder patients),
-            // and everything else compares by name.
+            // and everything else compares by name, placeholders among themselves too.
             if (this.Name == null)
-                return 1;
+                return other.Name == null ? 0 : 1;
             else if (other.Name == null)
                 return -1;
             else if (this.Name.StartsWith("-"))
-                return 1;
+                return other.Name.StartsWith("-") ? this.Name.CompareTo(other.Name) : 1;
             else if (other.Name.StartsWith("-"))
                 return -1;
             else

@@ -38,5 +38,24 @@ namespace Jalmebex.Event
             else
                 owner.Dispatcher.BeginInvoke(handler, args);
         }
+
+        /// <summary>
+        /// Hears StateEvent without being held by it, so a view that is dropped, such as a print
+        /// copy or a list reset away, can be collected; its subscription then removes itself.
+        /// </summary>
+        public void ListenWeakly()
+        {
+            WeakReference<StateHandler<T>> weakHandler = new WeakReference<StateHandler<T>>(this);
+            StateEventHandler<StateEventArgs> listener = null;
+            listener = (s, e) =>
+            {
+                StateHandler<T> handler;
+                if (weakHandler.TryGetTarget(out handler))
+                    handler.Execute((T)e);
+                else
+                    StateEventControl.StateEvent -= listener;
+            };
+            StateEventControl.StateEvent += listener;
+        }
     }
 }

@@ -79,8 +79,8 @@ namespace Jalmebex.Util
     }
 
     /// <summary>
-    /// Restarts a timer on every change of the target property and pushes the value to the source
-    /// when the timer fires.
+    /// Restarts a timer on every change the user makes to the target property and pushes the value
+    /// to the source when the timer fires.
     /// </summary>
     public class DelayBinding
     {
@@ -108,16 +108,17 @@ namespace Jalmebex.Util
         private void OnTargetPropertyChanged(object sender, EventArgs e)
         {
             timer.Stop();
-            timer.Start();
+            // Only a change made while the element has keyboard focus is written back, so a value
+            // that came from the source is not; the write still happens if focus leaves before
+            // the timer fires. element is null when the target is not a FrameworkElement.
+            if (element == null || element.IsKeyboardFocused)
+                timer.Start();
         }
 
         private void OnTimerTick(object sender, EventArgs e)
         {
             timer.Stop();
-            // The value is written only while the element still has keyboard focus, so a change
-            // still pending when focus leaves is not written by the timer. element is null when
-            // the target is not a FrameworkElement.
-            if (bindingExpression != null && element.IsKeyboardFocused)
+            if (bindingExpression != null)
                 bindingExpression.UpdateSource();
         }
 

@@ -235,7 +235,9 @@ namespace Jalmebex.View
                         bool success = RegisterDevice(Session.Instance.Model.ConnectedDevice.DeviceDescription);
                         if (success)
                         {
-                            Dispatcher.BeginInvoke(new SetDeviceDescriptionDelegate(SetDeviceDescription), deviceDescription);
+                            // The local registration was sent, so it is shown as such, not as a
+                            // description from the server.
+                            Dispatcher.BeginInvoke(new SetDeviceDescriptionDelegate(SetDeviceDataContext), deviceDescription);
                         }
                         else
                         {

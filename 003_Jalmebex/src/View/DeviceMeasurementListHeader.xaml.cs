@@ -27,8 +27,7 @@ namespace Jalmebex.View
             InitPerson(numberOfList);
             stateHandler = new StateHandler<StateEventArgs>(this);
             stateHandler.Add(StateCode.PatientChanged, OnPatientChanged);
-            StateEventControl.StateEvent += (s, e) =>
-                stateHandler.Execute(e);
+            stateHandler.ListenWeakly();
         }
 
         void OnPersonSelectionChanged(object sender, SelectionChangedEventArgs e)
@@ -92,6 +91,9 @@ namespace Jalmebex.View
         {
             var selection = PersonComboBox.SelectedItem as PersonExt;
             var oc = PersonComboBox.ItemsSource as ObservableCollection<PersonExt>;
+            // With patient matching forced the combo box has no items to update.
+            if (oc == null)
+                return;
             // PersonId must have a value, otherwise .Value throws.
             var items = oc.FirstOrDefault(p => p.Id == args.PersonId.Value);
             if (selection == items)

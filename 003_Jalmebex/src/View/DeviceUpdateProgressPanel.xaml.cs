@@ -54,6 +54,11 @@ namespace Jalmebex.View
                 // the firmware notification.
                 eventControl.RaiseStateEvent(StateCode.TonometerUpdateFailed);
             }
+            finally
+            {
+                // The update is over, so the static progress event no longer holds this panel.
+                ProgressUpdateEventControl.ProgressUpdateEvent -= OnProgressUpdate;
+            }
         }
 
         void OnProgressUpdate(object sender, ProgressUpdateEventArgs args)

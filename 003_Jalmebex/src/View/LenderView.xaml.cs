@@ -113,8 +113,8 @@ namespace Jalmebex.View
         public void OnPersonPropertyChanged(object sender, System.ComponentModel.PropertyChangedEventArgs args)
         {
             // Passing this view as sender lets OnPatientChanged skip the rebuild for its own
-            // edits.
-            eventControl.RaiseStateEvent(StateCode.PatientChanged, (SearchListBox.SelectedItem as FilterListBoxItem<PersonExt>).Companion.Id, this);
+            // edits. The changed patient is the one that raised the change.
+            eventControl.RaiseStateEvent(StateCode.PatientChanged, (sender as PersonExt).Id, this);
             UpdateDeviceList();
         }
 

@@ -110,9 +110,9 @@ namespace Jalmebex.View
             stateHandler.Add(StateCode.LIST_OF_CHANGES, OnMeasurementSelectionCountChanged);
             stateHandler.Add(StateCode.Change_to_viewmode, OnMeasurementSelectionCountChanged);
             stateHandler.Add(StateCode.MEASUREMENT_OPEN_IN_VIEW, OnMeasurementSelectionCountChanged);
-            // The handler is attached to a static event and is never detached, so every
-            // constructed list keeps reacting to state events.
-            StateEventControl.StateEvent += (s, e) => { stateHandler.Execute(e); };
+            // The static event holds the handler weakly, so a list that is dropped, such as a
+            // print copy, stops reacting to state events once it is collected.
+            stateHandler.ListenWeakly();
             VerticalScrollBarVisibility = ScrollBarVisibility.Auto;
 
         }
@@ -140,8 +140,9 @@ namespace Jalmebex.View
             // Raising the change event runs OnMeasurementSelectionCountChanged, which marks dates
             // and scrolls to any item flagged for sorting.
             eventControl.RaiseStateEvent(StateCode.LIST_OF_CHANGES);
-            // Each call to Init adds another handler to the shared static localizer, so calling
-            // Init twice updates the buttons twice per language change.
+            // The handler is removed first, so calling Init again keeps one handler on the shared
+            // static localizer.
+            localizer.PropertyChanged -= OnLocalizationPropertyChanged;
             localizer.PropertyChanged += OnLocalizationPropertyChanged;
         }
 

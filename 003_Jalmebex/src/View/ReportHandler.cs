@@ -84,10 +84,10 @@ namespace Jalmebex.View
         {
             List<Measurement> selected = MaxElements(measurements);
 
-            // Only an empty list gives no rows, and it counts no pages.
+            // Only an empty list gives no rows, and it adds no page to those counted.
             if (selected.Count() == 0)
             {
-                return 0;
+                return acc;
             }
             else if (selected.Count() == measurements.Count())
             {

@@ -78,11 +78,13 @@ namespace Jalmebex.View
 
 		/// <summary>
 		/// Resets the panel to one empty list. Handlers are cleared before the new list is added,
-		/// so it gets id 1 again. ParentListBox is rebound to a fresh empty collection.
+		/// so it gets id 1 again, and the remove button is hidden with the other lists.
+		/// ParentListBox is rebound to a fresh empty collection.
 		/// </summary>
 		private void InitMeasurements()
 		{
 			ListHandlers.Clear();
+			RemoveListButton.Visibility = Visibility.Hidden;
 			measurements = TonometerMeasurementExt.EmptyMeasurements();
 			ParentListBox.ItemsSource = measurements;
 			MeasurementListHolder.Children.Clear();

@@ -12,6 +12,7 @@ namespace Jalmebex.View.Controls
     {
         private StateHandler<StateEventArgs> stateHandler;
         private Localizer localizer = new Localizer();
+        private DateTime savedAt;
 
         public AutoSaveFeedback()
         {
@@ -22,8 +23,8 @@ namespace Jalmebex.View.Controls
             StateEventControl.StateEvent += (s, e) => stateHandler.Execute(e);
 
             localizer.PropertyChanged += (s, e) => {
-                // A language change re-formats the notice on the UI thread. UpdateText uses the
-                // current time, so the shown time moves to now.
+                // A language change re-formats the notice on the UI thread, with the time of the
+                // last save.
                 this.Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(UpdateText));
             };
         }
@@ -31,13 +32,14 @@ namespace Jalmebex.View.Controls
         private void OnModelSaved(StateEventArgs args)
         {
             Latest.Visibility = Visibility.Visible;
+            savedAt = DateTime.Now;
             UpdateText();
         }
 
         private void UpdateText()
         {
             // The localized format string gets the time as argument {0}.
-            Latest.Text = string.Format(localizer["autosaveFeedback"], System.DateTime.Now);
+            Latest.Text = string.Format(localizer["autosaveFeedback"], savedAt);
         }
     }
 }

@@ -112,9 +112,10 @@ namespace Jalmebex.View.Controls
         /// </summary>
         private static int FindIndex(ComboBoxItem item)
         {
-            // Items are matched by reference against the item's Content. First throws if no item
-            // matches, so every ComboBoxItem reaching here must belong to the stored box.
-            return (Enumerable.Range(0, selectedBox.Items.Count).First(i => selectedBox.Items[i] == (item).Content));
+            // Items are matched by reference against the item itself, as declared in markup, or
+            // its Content, as generated for bound data. First throws if no item matches, so every
+            // ComboBoxItem reaching here must belong to the stored box.
+            return (Enumerable.Range(0, selectedBox.Items.Count).First(i => selectedBox.Items[i] == item || selectedBox.Items[i] == (item).Content));
         }
 
         /// <summary>
@@ -224,6 +225,22 @@ namespace Jalmebex.View.Controls
             //It is a known issue with recycled elements (such as ListViewItems or TreeViewItems) that 
             //the element may be unloaded temporarily during operations on its parent even though the element may not be permanently gone.
             element.PreviewKeyDown -= OnPreviewKeyDown;
+            // Loaded again, e.g. back on its tab, the element gets its handlers back.
+            element.Loaded += OnLoaded;
+        }
+
+        /// <summary>
+        /// OnLoaded handler, after an unload.
+        /// </summary>
+        private static void OnLoaded(object sender, RoutedEventArgs e)
+        {
+            FrameworkElement element = (FrameworkElement)sender;
+            element.Loaded -= OnLoaded;
+            if (GetIsEnabled(element))
+            {
+                element.Unloaded += OnUnloaded;
+                element.PreviewKeyDown += OnPreviewKeyDown;
+            }
         }
 
         /// <summary>

@@ -34,8 +34,8 @@ namespace Jalmebex.View.Controls
                 {
                     return Text;
                 }
-                // All three parts need the search text to occur in Text, or IndexOf gives -1 and
-                // Substring throws. For "Anna Berg" and "be" the parts are "Anna ", "Be" and "rg".
+                // Underlined is empty when Text does not contain the search text, so all three
+                // parts are safe. For "Anna Berg" and "be" the parts are "Anna ", "Be" and "rg".
                 return Text.Substring(0, Text.ToLower().IndexOf(Underlined.ToLower()));
             }
         }
@@ -56,7 +56,7 @@ namespace Jalmebex.View.Controls
         {
             get
             {
-                if (string.IsNullOrEmpty(underlined))
+                if (string.IsNullOrEmpty(underlined) || Text.ToLower().IndexOf(underlined.ToLower()) < 0)
                 {
                     return "";
                 }

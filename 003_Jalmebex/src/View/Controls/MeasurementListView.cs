@@ -32,11 +32,8 @@ namespace Jalmebex.View.Controls
             stateHandler.Add(StateCode.Change_to_viewmode, OnMeasurementCloseEditMode);
             stateHandler.Add(StateCode.LanguageChanged, OnMeasurementListRegenerate);
 
-            // Reacts to the three state codes registered above.
-            StateEventControl.StateEvent += delegate(Object s, StateEventArgs e)
-            {
-                this.stateHandler.Execute(e);
-            };
+            // Reacts to the three state codes registered above, while the view is in use.
+            stateHandler.ListenWeakly();
 
             this.LatestMouseClickControl = Opt.make<Control>(null);
             this.AddHandler(ScrollViewer.ScrollChangedEvent, new ScrollChangedEventHandler(ScrollChangedEventHandler));

@@ -74,8 +74,9 @@ namespace Jalmebex.View.Converter
         {
             // Lazy as well, so every redraw fetches the current item containers and their heights.
             var items = GetListViewItems(view, measurements);
-            // The canvas is as tall as all rows, so each row's centre lines up with its list row.
-            canvas.Height = items.Sum(i => i.ActualHeight);
+            // The canvas is as tall as all rows, so each row's centre lines up with its list row. A
+            // missing container adds no height.
+            canvas.Height = items.Sum(i => i == null ? 0 : i.ActualHeight);
 
             Action updateCanvas = () =>
             {
