@@ -162,9 +162,10 @@ namespace Jalmebex.DomainExt
             {
                 // Returns the matched slice in PersonData's own casing, e.g. "Cd". An empty
                 // underline, or one that PersonData no longer contains, gives "".
-                if (PersonData.ToLower().IndexOf(personDataUnderLine.ToLower()) < 0)
+                int index = PersonData.ToLower().IndexOf(personDataUnderLine.ToLower());
+                if (index < 0)
                     return "";
-                return PersonData.Substring(PersonData.ToLower().IndexOf(personDataUnderLine.ToLower()), personDataUnderLine.Length);
+                return PersonData.Substring(index, personDataUnderLine.Length);
             }
             set
             {

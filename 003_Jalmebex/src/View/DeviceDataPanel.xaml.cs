@@ -233,13 +233,9 @@ namespace Jalmebex.View
                     else if (Session.Instance.Model.IsDeviceRegisteredLocally(deviceDescription))
                     {
                         bool success = RegisterDevice(Session.Instance.Model.ConnectedDevice.DeviceDescription);
-                        if (success)
-                        {
-                            // The local registration was sent, so it is shown as such, not as a
-                            // description from the server.
-                            Dispatcher.BeginInvoke(new SetDeviceDescriptionDelegate(SetDeviceDataContext), deviceDescription);
-                        }
-                        else
+                        // Once sent, the local registration is shown below as it is, not as a
+                        // description from the server.
+                        if (!success)
                         {
                             // A failed registration of a locally registered device is routed into
                             // the general catch block below. That block reports the check as

@@ -56,12 +56,13 @@ namespace Jalmebex.View.Controls
         {
             get
             {
-                if (string.IsNullOrEmpty(underlined) || Text.ToLower().IndexOf(underlined.ToLower()) < 0)
+                int index = string.IsNullOrEmpty(underlined) ? -1 : Text.ToLower().IndexOf(underlined.ToLower());
+                if (index < 0)
                 {
                     return "";
                 }
                 // Returns the match in Text's own casing, not the casing that was searched.
-                return Text.Substring(Text.ToLower().IndexOf(underlined.ToLower()), underlined.Length);
+                return Text.Substring(index, underlined.Length);
             }
             set
             {
