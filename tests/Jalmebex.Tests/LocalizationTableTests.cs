@@ -28,8 +28,9 @@ namespace Jalmebex.Tests
                 new Regex(@"ApplicationException\(""(\w+)""\)"),
                 new Regex(@"""(export[A-Z]\w+)""")
             };
-            var keys = Directory.GetFiles(SourceRoot(), "*.*", SearchOption.AllDirectories)
-                .Where(f => f.Contains("_") && (f.EndsWith(".cs") || f.EndsWith(".xaml")) && f.Contains(Path.DirectorySeparatorChar + "src" + Path.DirectorySeparatorChar))
+            var keys = new[] { "Jalmebex", "WinUSBDevice", "DalvaTix", "ZenneLix", "Kinet" }
+                .SelectMany(d => Directory.GetFiles(Path.Combine(SourceRoot(), d), "*.*", SearchOption.AllDirectories))
+                .Where(f => f.EndsWith(".cs") || f.EndsWith(".xaml"))
                 .SelectMany(f => patterns.SelectMany(p => p.Matches(File.ReadAllText(f)).Cast<Match>()))
                 .Select(m => m.Groups[1].Value)
                 .Distinct().ToList();
