@@ -25,7 +25,7 @@ namespace Jalmebex.DomainExt
         public Dictionary<string, string> internalCountryNames;
         private DeviceDescription deviceDescription;
         private bool isEditable;
-        private bool isNotEditable = true;
+        private bool isNotEditable;
         private LoanExt loanExt;
 
         public DeviceDescriptionExt(DeviceDescription deviceDescription)
@@ -80,9 +80,11 @@ namespace Jalmebex.DomainExt
         {
             get
             {
-                // True until a flag is set. The IsEditable setter always sets the two to opposite
-                // values.
-                return isNotEditable;
+                // True only while both flags are false: a new form, a failed Save (IsEditable set
+                // false, then IsNotEditable set false) or a Pro licence's own registration. This
+                // is when the Change button shows. The IsEditable setter sets the two flags to
+                // opposite values, so after it alone this is false.
+                return !isEditable && !isNotEditable;
             }
             set
             {

@@ -153,8 +153,8 @@ namespace Jalmebex.View
             else
             {
                 vm.IsEditable = false;
-                // After a failed save both flags are false. That hides the Save, Cancel and Change
-                // buttons, and the fields are not read-only because IsNotEditable is false.
+                // After a failed save both flags are false, so IsNotEditable reads true: Save and
+                // Cancel hide, and the Change button shows so the data can be sent again.
                 vm.IsNotEditable = false;  // Allow to retry save (for new devices)
             }
             eventControl.RaiseStateEvent(StateCode.TonometerDataIsShown);

@@ -75,17 +75,16 @@ namespace Jalmebex.Tests
         }
 
         [Fact]
-        public void RegistrationFormIsReadOnlyUntilEditedAndAgainAfterwards()
+        public void RegistrationFormOffersChangeAfterAFailedSaveNotASuccessfulOne()
         {
             var form = new DeviceDescriptionExt(new DeviceDescription());
-            Assert.True(form.IsNotEditable);
 
             form.IsEditable = true;
             Assert.False(form.IsNotEditable);
             form.IsEditable = false;
-            Assert.True(form.IsNotEditable);
-            form.IsNotEditable = false;
             Assert.False(form.IsNotEditable);
+            form.IsNotEditable = false;
+            Assert.True(form.IsNotEditable);
             Assert.False(form.IsEditable);
         }
     }
