@@ -46,19 +46,19 @@ namespace Kinet
         {
             if (start.IsNotEmpty)
             {
-                var start1 = start;
-                var end0 = tail;
+                var node = start;
+                var end = tail;
                 start = List<A>.Empty;
                 // Cleared before re-adding, otherwise each Snoc below would call Copy again.
                 exported = false;
                 // The loop stops at the end node, so that node is added after it. Three nodes give
                 // two loop passes and one final Snoc.
-                while (!ReferenceEquals(start1, end0))
+                while (!ReferenceEquals(node, end))
                 {
-                    Snoc(start1.Head);
-                    start1 = start1.Tail;
+                    Snoc(node.Head);
+                    node = node.Tail;
                 }
-                Snoc(end0.Head);
+                Snoc(end.Head);
             }
         }
 
