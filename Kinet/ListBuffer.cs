@@ -90,13 +90,13 @@ namespace Kinet
         {
             private readonly List<A> o;
             private List<A> a;
-            private bool z = true;
+            private bool atStart = true;
 
-            public ListBufferEnumerator(ListBuffer<A> o)
+            public ListBufferEnumerator(ListBuffer<A> buffer)
             {
                 // Captures start when the enumerator is created; a later Snoc that replaces start
                 // (the first add, or one after ToList) is not seen.
-                this.o = o.start;
+                this.o = buffer.start;
             }
 
             public void Dispose()
@@ -105,15 +105,15 @@ namespace Kinet
 
             public void Reset()
             {
-                z = true;
+                atStart = true;
             }
 
             public bool MoveNext()
             {
-                if (z)
+                if (atStart)
                 {
                     a = o;
-                    z = false;
+                    atStart = false;
                 }
                 else
                     a = a.Tail;

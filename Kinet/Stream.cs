@@ -61,9 +61,9 @@ namespace Kinet {
       private readonly Stream<A> o;
       private Stream<A> a;
       /// <summary>
-      /// While z is true, the next MoveNext starts again from the original stream o.
+      /// While atStart is true, the next MoveNext starts again from the original stream o.
       /// </summary>
-      private bool z = true;
+      private bool atStart = true;
 
       public StreamEnumerator(Stream<A> o) {
         this.o = o;
@@ -82,13 +82,13 @@ namespace Kinet {
       /// Reset only raises the flag. The walk restarts from o on the next MoveNext.
       /// </summary>
       public void Reset() {
-        z = true;
+        atStart = true;
       }
 
       public bool MoveNext() {
-        if (z) {
+        if (atStart) {
           a = o;
-          z = false;
+          atStart = false;
         } else {
           a = a.Tail;
         }
