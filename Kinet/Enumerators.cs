@@ -11,7 +11,7 @@ namespace Kinet {
     /// Byte arithmetic yields int, so the cast back is needed; the limit test keeps it from
     /// wrapping.
     /// </summary>
-    public static readonly Enumerator<byte> Byte = Enumerator<byte>.enumerator((i) => (i == byte.MaxValue).OrSome(() => (byte) (i + 1)), (i) => (i == 0).OrSome(() => (byte) (i - 1)), Option<byte>.Some(byte.MaxValue), Option<byte>.Some(0), Orders.Byte);
+    public static readonly Enumerator<byte> Byte = Enumerator<byte>.enumerator((i) => (i == byte.MaxValue).OrSome(() => (byte) (i + 1)), (i) => (i == byte.MinValue).OrSome(() => (byte) (i - 1)), Option<byte>.Some(byte.MaxValue), Option<byte>.Some(byte.MinValue), Orders.Byte);
     public static readonly Enumerator<char> Char = Enumerator<char>.enumerator((i) => (i == char.MaxValue).OrSome(() => (char) (i + 1)), (i) => (i == char.MinValue).OrSome(() => (char) (i - 1)), Option<char>.Some(char.MaxValue), Option<char>.Some(char.MinValue), Orders.Char);
     /// <summary>
     /// For decimal, float and double the step is exactly 1, so values between whole steps are never
