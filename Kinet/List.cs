@@ -68,8 +68,7 @@ namespace Kinet {
 
     public DList<A> ToDList {
       get {
-        var t = this;
-        return DList<A>.dlist((z) => t + z);
+        return DList<A>.dlist((z) => this + z);
       }
     }
 
