@@ -389,7 +389,7 @@ namespace Kinet {
     /// </summary>
     public Stream<A> Snoc(Func<A> h) {
       // h runs only when traversal reaches the end of this stream.
-      return Append(Lazy<Stream<A>>.Val(() => (h()).StreamValue()));
+      return Append(Lazy<Stream<A>>.Val(() => h().StreamValue()));
     }
 
     /// <summary>
