@@ -32,8 +32,8 @@ namespace DalvaTix
             this.localizations = new XDocument();
             this.localizations.Add(new XElement("locales"));
 
-            var assemblyNames = resourceAssembly.GetManifestResourceNames();
-            foreach (string resourceName in assemblyNames)
+            var resourceNames = resourceAssembly.GetManifestResourceNames();
+            foreach (string resourceName in resourceNames)
             {
                 // Only resources whose name contains ".Localizations." are read as translation
                 // tables.
