@@ -187,7 +187,7 @@ namespace DalvaTix
         {
             var loadedDocument = LocalizationLoader.Load(inputStream);
 
-            var loadedLocales = loadedDocument.Root.Elements("locale").Select(l => l);
+            var loadedLocales = loadedDocument.Root.Elements("locale");
             foreach (var loadedLocale in loadedLocales)
             {
                 // Each locale value is kept only once, which the SingleOrDefault lookups here and
