@@ -31,11 +31,7 @@ namespace Jalmebex.Util
         public IValueConverter Converter { get; set; }
         [TypeConverter(typeof(CultureInfoIetfLanguageTagConverter))]
         public CultureInfo ConverterCulture { get; set; }
-        /// <summary>
-        /// The property name is spelled this way, and XAML that sets it has to use the same
-        /// spelling.
-        /// </summary>
-        public object ConverterParamter { get; set; }
+        public object ConverterParameter { get; set; }
         public string ElementName { get; set; }
         public RelativeSource RelativeSource { get; set; }
         public object Source { get; set; }
@@ -62,7 +58,7 @@ namespace Jalmebex.Util
                 binding.Path = Path;
                 binding.Converter = Converter;
                 binding.ConverterCulture = ConverterCulture;
-                binding.ConverterParameter = ConverterParamter;
+                binding.ConverterParameter = ConverterParameter;
                 if (ElementName != null)
                     binding.ElementName = ElementName;
                 if (RelativeSource != null)
