@@ -102,7 +102,7 @@ namespace Jalmebex
         {
             // Kept outside the try so the finally can release the mutex on every path, including a
             // failed second launch.
-            Mutex mutex = null; ;
+            Mutex mutex = null;
 
             try
             {
