@@ -149,8 +149,8 @@ namespace Jalmebex
                     string fileName = Path.GetFileNameWithoutExtension(currentProcess.MainModule.FileName);
                     foreach (Process proc in processes)
                     {
-                        string fileName1 = Path.GetFileNameWithoutExtension(proc.MainModule.FileName);
-                        if (fileName1 == fileName)
+                        string procFileName = Path.GetFileNameWithoutExtension(proc.MainModule.FileName);
+                        if (procFileName == fileName)
                         {
                             // The current process also matches the name and must be skipped.
                             if (proc.Id != currentProcess.Id)
