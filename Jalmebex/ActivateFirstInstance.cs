@@ -18,12 +18,10 @@ namespace Jalmebex
         public bool SetForegroundWindowOwn(IntPtr hWndToBack, IntPtr hWnd)
         {
             // Always true; the results of the Win32 calls are ignored, and hWndToBack is unused.
-            var retVal = true;
-
             SetForegroundWindow(hWnd);
             ShowWindow(hWnd, SW_SHOWNORMAL);
 
-            return retVal;
+            return true;
         }
     }
 }
