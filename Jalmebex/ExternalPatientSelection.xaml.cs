@@ -31,17 +31,17 @@ namespace Jalmebex
 
             if (Session.Instance.ExternalSystem is EMRSystem)
             {
-                var guest = (EMRSystem)Session.Instance.ExternalSystem;
+                var emrSystem = (EMRSystem)Session.Instance.ExternalSystem;
 
                 // Only an EMRSystem fills these texts. The patient texts below also need a stored
                 // patient with the conflicting data, so otherwise labels and radio buttons stay
                 // empty.
-                this.labExternalInfo.Text = String.Format(localizer["emrSelectEMRPatientInfo"], guest.ExternalPersonalId, guest.ExternalName);
-                if (guest.InternalPatient != null)
+                this.labExternalInfo.Text = String.Format(localizer["emrSelectEMRPatientInfo"], emrSystem.ExternalPersonalId, emrSystem.ExternalName);
+                if (emrSystem.InternalPatient != null)
                 {
-                    this.labInternalInfo.Text = String.Format(localizer["emrSelectJalmeBexPatientInfo"], guest.InternalPatient.PersonalId, guest.InternalPatient.Name);
-                    this.labChangeId.Content = String.Format(localizer["emrSelectChangeId"], guest.InternalPatient.Name);
-                    this.rbOverwrite.Content = String.Format(localizer["emrSelectOverwrite"], guest.InternalPatient.Name);
+                    this.labInternalInfo.Text = String.Format(localizer["emrSelectJalmeBexPatientInfo"], emrSystem.InternalPatient.PersonalId, emrSystem.InternalPatient.Name);
+                    this.labChangeId.Content = String.Format(localizer["emrSelectChangeId"], emrSystem.InternalPatient.Name);
+                    this.rbOverwrite.Content = String.Format(localizer["emrSelectOverwrite"], emrSystem.InternalPatient.Name);
                 }
 
             }
