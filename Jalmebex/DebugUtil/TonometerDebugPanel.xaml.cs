@@ -101,12 +101,12 @@ public partial class TonometerDebugPanel : UserControl
             Date = measurements.Count % 6 == 0 ?
                 Date.AddDays(1) : Date.AddHours(2);
         }
-        // The upper bound is exclusive, so the first value is 0..49 and the second is 1..4.
+        // The upper bound is exclusive, so the pressure is 0..49 and the level is 1..4.
         int eyePressure = Random.Next(0, 50);
-        int eyePressure2 = Random.Next(1, 5);
+        int level = Random.Next(1, 5);
 		Eye eye = rightEye ? Eye.Right : Eye.Left;
 		DeviceAttitude attitude = Random.Next(1,3) == 1 ? DeviceAttitude.Lence : DeviceAttitude.Button;
-        measurements.Add(new TonometerMeasurement(id, Date, eye, eyePressure, eyePressure2, attitude));
+        measurements.Add(new TonometerMeasurement(id, Date, eye, eyePressure, level, attitude));
         UpdateButtonTexts();
         rightEye = !rightEye;
         // Button texts are updated before the event, so handlers see the new count.
