@@ -336,8 +336,7 @@ namespace Jalmebex.DomainExt
                 if (Internationalization.IsValidTime(value))
                 {
                     Measurement.UnformattedTimeofMeasurement = null;
-                    var newValue = Timestamp.Date + Internationalization.ParseTime(value);
-                    Timestamp = newValue;
+                    Timestamp = Timestamp.Date + Internationalization.ParseTime(value);
                     NeedsSorting = true;
                 }
                 else
