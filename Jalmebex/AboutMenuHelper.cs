@@ -17,7 +17,7 @@ namespace Jalmebex
         /// Custom IDs must stay apart from the system command IDs, which start at 0xF000.
         /// </summary>
         public const int MYMENU1 = 1000;
-        public const int MUMENU2 = 1001;
+        public const int MYMENU2 = 1001;
 
         [DllImport("user32.dll")]
         private static extern IntPtr GetSystemMenu(IntPtr hWnd, bool bRevert);
