@@ -11,7 +11,7 @@ namespace Jalmebex.Event
         public System.Action[] Actions { get; internal set; }
 
         /// <summary>
-        /// Null or no actions give an empty array.
+        /// Passing no actions gives an empty array.
         /// </summary>
         public ShowMaskEventArgs(UIElement content, params System.Action[] actions)
             : base(MaskEventControl.ShowMaskEvent)
