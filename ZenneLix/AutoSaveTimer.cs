@@ -28,9 +28,8 @@ namespace ZenneLix
         {
             var t = new DispatcherTimer();
 
-            // Uses 5000 directly; it should match timerInterval, because the backup counter adds
-            // timerInterval per tick.
-            t.Interval = System.TimeSpan.FromMilliseconds(5000);
+            // The backup counter adds timerInterval per tick.
+            t.Interval = System.TimeSpan.FromMilliseconds(timerInterval);
             t.Tick += OnTimedEvent;
             t.Start();
         }
