@@ -26,12 +26,12 @@ namespace ZenneLix
 
         public AutoSaveTimer()
         {
-            var t = new DispatcherTimer();
+            var timer = new DispatcherTimer();
 
             // The backup counter adds timerInterval per tick.
-            t.Interval = System.TimeSpan.FromMilliseconds(timerInterval);
-            t.Tick += OnTimedEvent;
-            t.Start();
+            timer.Interval = System.TimeSpan.FromMilliseconds(timerInterval);
+            timer.Tick += OnTimedEvent;
+            timer.Start();
         }
 
         private static void OnTimedEvent(object source, System.EventArgs e)
