@@ -529,9 +529,8 @@ namespace Jalmebex.Tonometer {
 			return TonometerDevice.ConvertToString(data, startIndex, data.Length);
 		}
 
-		protected static string ConvertToString(byte[] data, int startIndex, int endIndex) {
-			// The third argument is a length passed to Substring, not an end index.
-			return Encoding.ASCII.GetString(data).Substring(startIndex, endIndex);
+		protected static string ConvertToString(byte[] data, int startIndex, int length) {
+			return Encoding.ASCII.GetString(data).Substring(startIndex, length);
 		}
 
 		protected static string FormatSoftwareVersion(string unformatted) {
