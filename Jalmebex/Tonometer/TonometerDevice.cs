@@ -161,14 +161,14 @@ namespace Jalmebex.Tonometer {
 
 				// The first character is replaced by ';' and the rest is read as hex pairs, e.g.
 				// an 11-character line gives 6 bytes: ';' plus 5 data bytes.
-				byte[] t = new byte[(hexLine.Length - 1) / 2 + 1];
-				t[0] = Encoding.ASCII.GetBytes(new char[] { ';' })[0];
+				byte[] lineBytes = new byte[(hexLine.Length - 1) / 2 + 1];
+				lineBytes[0] = Encoding.ASCII.GetBytes(new char[] { ';' })[0];
 
 				int x;
 				for (x = 1; x < hexLine.Length; x += 2)
-					t[1 + (x - 1) / 2] = Convert.ToByte(hexLine.Substring(x, 2), 16);
+					lineBytes[1 + (x - 1) / 2] = Convert.ToByte(hexLine.Substring(x, 2), 16);
 
-				this.DeviceController.SendCommand(TonometerCommands.UpdateDeviceSoftware, t);
+				this.DeviceController.SendCommand(TonometerCommands.UpdateDeviceSoftware, lineBytes);
 				TonometerDevice.ParseCommandResponse(TonometerCommands.UpdateDeviceSoftware, "^ACK$|OK", this.DeviceController.ReceiveCommandResponse());
 
 				// update progress
