@@ -83,8 +83,7 @@ namespace Jalmebex.Tonometer {
 			byte[] data;
 			this.DeviceController.SendCommand(TonometerCommands.GetSerialNumber);
 			data = this.DeviceController.ReceiveCommandResponse();
-			string result = ParseCommandResponse(TonometerCommands.GetSerialNumber, @"\d{4}[a-zA-Z]{2}\d{3}", data);
-			return result;
+			return ParseCommandResponse(TonometerCommands.GetSerialNumber, @"\d{4}[a-zA-Z]{2}\d{3}", data);
 		}
 
 		public virtual string GetSoftwareVersion() {
