@@ -153,9 +153,9 @@ namespace Jalmebex.Tonometer
                 // Each extra chunk is requested with a DNCCommand, which also overwrites
                 // lastCommand.
                 SendCommand( TonometerCommands.DNCCommand );
-                byte[] txBuffer = new byte[MSG_LEN];
+                byte[] chunk = new byte[MSG_LEN];
                 // Blocks until the device sends a chunk or the API read returns.
-                uint numBytesTransferred = deviceApi.ReadViaBulkTransfer(EndpointRx, MSG_LEN, ref txBuffer);
+                uint numBytesTransferred = deviceApi.ReadViaBulkTransfer(EndpointRx, MSG_LEN, ref chunk);
                 // Any short chunk discards everything read so far, including the first chunk.
                 if (numBytesTransferred != MSG_LEN)
                 {
@@ -166,7 +166,7 @@ namespace Jalmebex.Tonometer
                 }
 
                 // Chunks land at offsets 64, 128 and 192, filling the 256 byte buffer exactly.
-                txBuffer.CopyTo(rxBuffer, (i + 1) * MSG_LEN);
+                chunk.CopyTo(rxBuffer, (i + 1) * MSG_LEN);
             }
         }
 
