@@ -211,7 +211,7 @@ namespace Jalmebex.Domain
 
         public bool IsOriginatedFrom(TonometerMeasurement tonoMeasurement, string deviceInstance)
         {
-            return (@tonoMeasurement.MeasurementTime == LeftEyeTimeOfMeasurement || @tonoMeasurement.MeasurementTime == RightEyeTimeOfMeasurement) && deviceInstance == DeviceInstance;
+            return (tonoMeasurement.MeasurementTime == LeftEyeTimeOfMeasurement || tonoMeasurement.MeasurementTime == RightEyeTimeOfMeasurement) && deviceInstance == DeviceInstance;
         }
 
         /// <summary>
