@@ -39,8 +39,7 @@ namespace ZenneLix
                 contactPersonName = descr.contact;
             }
 
-            DeviceDescription resp =
-                new DeviceDescription
+            return new DeviceDescription
                 {
                     SerialNumber = dummyDescription.SerialNumber,
                     IsCorporation = descr.ownertype != "person",
@@ -57,7 +56,6 @@ namespace ZenneLix
                     RetailerName = descr.reseller_id,
                     IsDummyDescription = false
                 };
-            return resp;
         }
 
     }
