@@ -25,7 +25,7 @@ namespace ZenneLix
         /// <summary>
         /// Returns the server's text for HTTPRegistrationResponse.Parse.
         /// </summary>
-        public string DoReqisterQuery()
+        public string DoRegisterQuery()
         {
             return Post();
         }

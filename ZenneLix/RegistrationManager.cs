@@ -36,7 +36,7 @@ namespace ZenneLix
                 RegistrationData = deviceDescription
             };
 
-            String result = httpRegistrationRequest.DoReqisterQuery();
+            String result = httpRegistrationRequest.DoRegisterQuery();
             return HTTPRegistrationResponse.Parse(result, deviceDescription);
         }
     }
