@@ -264,18 +264,18 @@ namespace Jalmebex.Domain
             float pressure = sourceMeasurement.Pressure;
             if (exactMeasurements)
             {
-                Option<float?> preasureOpt = Opt.make((float?) pressure);
+                Option<float?> pressureOpt = Opt.make((float?) pressure);
                 //one measurement -> exact pressure value for both min and max
                 if (sourceMeasurement.Eye == Eye.Right)
                 {
-                    measurement.RightEyePressureMin = preasureOpt;
+                    measurement.RightEyePressureMin = pressureOpt;
                     measurement.RightEyeTimeOfMeasurement = sourceMeasurement.MeasurementTime;
                     measurement.RightEyeDeviceAttitude = sourceMeasurement.DeviceAttitude;
                     measurement.RightEyePressure = Opt.make((float?)pressure);
                 }
                 else
                 {
-                    measurement.LeftEyePressureMin = preasureOpt;
+                    measurement.LeftEyePressureMin = pressureOpt;
                     measurement.LeftEyeTimeOfMeasurement = sourceMeasurement.MeasurementTime;
                     measurement.LeftEyeDeviceAttitude = sourceMeasurement.DeviceAttitude;
                     measurement.LeftEyePressure = Opt.make((float?)pressure);
@@ -322,18 +322,18 @@ namespace Jalmebex.Domain
             float pressure = sourceMeasurement.Pressure;
             if (exactMeasurements)
             {
-                Option<float?> preasureOpt = Opt.make((float?)pressure);
+                Option<float?> pressureOpt = Opt.make((float?)pressure);
                 //one measurement -> exact pressure value for both min and max
                 if (sourceMeasurement.Eye == Eye.Right)
                 {
-                    measurement.RightEyePressureMin = preasureOpt;
+                    measurement.RightEyePressureMin = pressureOpt;
                     measurement.RightEyeTimeOfMeasurement = sourceMeasurement.MeasurementTime;
                     measurement.RightEyeDeviceAttitude = sourceMeasurement.DeviceAttitude;
                     measurement.RightEyePressure = Opt.make((float?)pressure);
                 }
                 else
                 {
-                    measurement.LeftEyePressureMin = preasureOpt;
+                    measurement.LeftEyePressureMin = pressureOpt;
                     measurement.LeftEyeTimeOfMeasurement = sourceMeasurement.MeasurementTime;
                     measurement.LeftEyeDeviceAttitude = sourceMeasurement.DeviceAttitude;
                     measurement.LeftEyePressure = Opt.make((float?)pressure);
