@@ -121,7 +121,7 @@ namespace Jalmebex.View
         public void OnPatientChanged(StateEventArgs args)
         {
             // Rebuilds only when the change came from another view or from no sender.
-            if (args.Sender.IsEmpty || ((Kinet.Option<object>)args.Sender).Value != this)
+            if (args.Sender.IsEmpty || args.Sender.Value != this)
                 UpdatePersonList();
         }
 
@@ -150,7 +150,7 @@ namespace Jalmebex.View
             // Clears the search first so the new patient is not filtered out before it is
             // selected.
             SearchTextBox.Text = "";
-            SearchListBox.SelectedItem = (SearchListBox.ItemsSource as List<FilterListBoxItem<PersonExt>>).FirstOrDefault(i => (i.Companion as PersonExt).Id == args.PersonId.Value);
+            SearchListBox.SelectedItem = (SearchListBox.ItemsSource as List<FilterListBoxItem<PersonExt>>).FirstOrDefault(i => i.Companion.Id == args.PersonId.Value);
 
             // Focus moves to the name box only in the view that created the patient.
             if (args.Sender.Value == this)
@@ -236,7 +236,7 @@ namespace Jalmebex.View
         protected void SelectSearchListBoxItem(long personId)
         {
             if (SearchListBox.ItemsSource != null)
-                SearchListBox.SelectedItem = (SearchListBox.ItemsSource as List<FilterListBoxItem<PersonExt>>).FirstOrDefault(f => (f.Companion as PersonExt).Id == personId);
+                SearchListBox.SelectedItem = (SearchListBox.ItemsSource as List<FilterListBoxItem<PersonExt>>).FirstOrDefault(f => f.Companion.Id == personId);
         }
     }
 }
