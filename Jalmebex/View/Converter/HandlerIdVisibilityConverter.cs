@@ -15,7 +15,7 @@ namespace Jalmebex.View.Converter
         {
             // Values order is fixed by the binding: an unused id, the list id to display, the
             // reading row, then whether this column is the right eye.
-            long eyeId = System.Convert.ToInt64(values[0]);
+            long holderHandlerId = System.Convert.ToInt64(values[0]);
             long subjectToBeDisplayedId = System.Convert.ToInt64(values[1]);
             TonometerMeasurementExt rowSubject = values[2] as TonometerMeasurementExt;
             bool isRightEye = System.Convert.ToBoolean(values[3]);
