@@ -19,9 +19,9 @@ namespace Jalmebex.View.Converter
             if (value == null)
                 return "";
 
-            DeviceAttitude seq = (DeviceAttitude)value;
+            DeviceAttitude attitude = (DeviceAttitude)value;
 
-            switch (seq)
+            switch (attitude)
             {
                 case DeviceAttitude.Undefined:
                     return localizer["notKnownAbbreviation"];
