@@ -15,8 +15,7 @@ namespace Jalmebex.View.Converter
             // parameter 2 give 190.
             GridView gridView = value as GridView;
             int columns = param != null ? System.Convert.ToInt32(param) : 0;
-            double columnWidth = gridView.Columns.Take(columns).Select(c => c.ActualWidth).Sum();
-            return columnWidth;
+            return gridView.Columns.Take(columns).Select(c => c.ActualWidth).Sum();
         }
 
         /// <summary>
