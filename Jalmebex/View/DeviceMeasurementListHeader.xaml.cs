@@ -90,24 +90,24 @@ namespace Jalmebex.View
         public void OnPatientChanged(StateEventArgs args)
         {
             var selection = PersonComboBox.SelectedItem as PersonExt;
-            var oc = PersonComboBox.ItemsSource as ObservableCollection<PersonExt>;
+            var persons = PersonComboBox.ItemsSource as ObservableCollection<PersonExt>;
             // With patient matching forced the combo box has no items to update.
-            if (oc == null)
+            if (persons == null)
                 return;
             // PersonId must have a value, otherwise .Value throws.
-            var items = oc.FirstOrDefault(p => p.Id == args.PersonId.Value);
-            if (selection == items)
+            var person = persons.FirstOrDefault(p => p.Id == args.PersonId.Value);
+            if (selection == person)
                 selection = null;
-            if (items != null)
+            if (person != null)
             {
-                oc.Remove(items);
-                items = new PersonExt(Session.Instance.Model.Persons.FirstOrDefault(p => p.Id == args.PersonId.Value));
+                persons.Remove(person);
+                person = new PersonExt(Session.Instance.Model.Persons.FirstOrDefault(p => p.Id == args.PersonId.Value));
                 if (selection == null)
-                    selection = items;
+                    selection = person;
             }
             else
-                items = new PersonExt(Session.Instance.Model.Persons.FirstOrDefault(p => p.Id == args.PersonId.Value));
-            SortingHelpers.InsertToCollectionOrdered(oc, items);
+                person = new PersonExt(Session.Instance.Model.Persons.FirstOrDefault(p => p.Id == args.PersonId.Value));
+            SortingHelpers.InsertToCollectionOrdered(persons, person);
             if (selection != null)
                 PersonComboBox.SelectedItem = selection;
         }
