@@ -66,9 +66,9 @@ namespace Jalmebex.View
             var model = Session.Instance.Model;
             var sessionMeasurements = GetMeasurements();
             // Readings are grouped within a 15-minute window when they are converted.
-            var measurement = TonometerMeasurementConverter.ConvertMeasurements(
+            var measurements = TonometerMeasurementConverter.ConvertMeasurements(
                 sessionMeasurements, new TimeSpan(0, 15, 0), model, Session.Instance.Model.IsProLicense);
-            foreach (Measurement m in measurement)
+            foreach (Measurement m in measurements)
             {
                 // Each converted reading is tagged with the connected device's serial number, so a
                 // device must be connected.
@@ -77,7 +77,7 @@ namespace Jalmebex.View
             var p = Header.GetPerson();
             // Appends to the person's existing readings rather than replacing them.
             p.Measurements = p.Measurements == null ?
-                measurement.ToList() : p.Measurements.Concat(measurement).ToList();
+                measurements.ToList() : p.Measurements.Concat(measurements).ToList();
             // The person is saved and the views refreshed only if the person then has at least one
             // reading.
             if (p.Measurements.Count > 0)
