@@ -91,7 +91,6 @@ namespace Jalmebex.View
             if (sender != LanguagesComboBox)
                 return;
 
-            var comboBox = (ComboBox)sender;
             var item = LanguagesComboBox.SelectedItem;
 
             if (item == null)
