@@ -64,14 +64,14 @@ namespace Jalmebex.View
                 };
 
             _timerAutoRegistration.Interval = TimeSpan.FromMilliseconds(AUTO_REGISTRATION_INTERVAL);
-            _timerAutoRegistration.Tick += _bwAutoRegistration_Tick;
+            _timerAutoRegistration.Tick += _timerAutoRegistration_Tick;
             // The timer starts with the panel and ticks on the UI thread, whether or not a device
             // is connected.
             _timerAutoRegistration.Start();
         }
         #endregion
 
-        private void _bwAutoRegistration_Tick(object sender, EventArgs e)
+        private void _timerAutoRegistration_Tick(object sender, EventArgs e)
         {
             foreach (var deviceDescription in Session.Instance.Model.DeviceDescriptions)
             {
