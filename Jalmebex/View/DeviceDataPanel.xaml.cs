@@ -216,8 +216,7 @@ namespace Jalmebex.View
         #region private methods
         private void FillDeviceData()
         {
-            DeviceDescription deviceDescription = null;
-            deviceDescription = Session.Instance.Model.ConnectedDevice.DeviceDescription;
+            DeviceDescription deviceDescription = Session.Instance.Model.ConnectedDevice.DeviceDescription;
 
             if (deviceDescription.IsDummyDescription)
             {
