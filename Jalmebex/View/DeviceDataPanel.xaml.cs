@@ -371,10 +371,10 @@ namespace Jalmebex.View
         {
             // A clone is shown, so edits in the grid do not reach the model's description until
             // Save copies them back.
-            DeviceDescriptionExt DeviceDescriptionExt = new DeviceDescriptionExt(
+            DeviceDescriptionExt description = new DeviceDescriptionExt(
                 (DeviceDescription)Session.Instance.Model.ConnectedDevice.DeviceDescription.Clone());
-            DeviceDataGrid.DataContext = DeviceDescriptionExt;
-            DeviceDescriptionExt.IsNotEditable = true;
+            DeviceDataGrid.DataContext = description;
+            description.IsNotEditable = true;
         }
 
         private void OnChangeButtonClick(object sender, RoutedEventArgs e)
@@ -397,11 +397,11 @@ namespace Jalmebex.View
         {
             // Edits go to a clone of the model's description. Cancel discards them by rebuilding
             // from the model.
-            DeviceDescriptionExt DeviceDescriptionExt = new DeviceDescriptionExt(
+            DeviceDescriptionExt description = new DeviceDescriptionExt(
                                 (DeviceDescription)Session.Instance.Model.ConnectedDevice.DeviceDescription.Clone());
-            DeviceDataGrid.DataContext = DeviceDescriptionExt;
-            DeviceDescriptionExt.IsNotEditable = false;
-            DeviceDescriptionExt.IsEditable = true;
+            DeviceDataGrid.DataContext = description;
+            description.IsNotEditable = false;
+            description.IsEditable = true;
         }
 
         protected void AddRegistrationAsPerson(DeviceDescriptionExt deviceDescription)
