@@ -501,7 +501,7 @@ namespace Jalmebex.View {
          double cct;
          // Thickness values are exported only when correction is on; an unparsable field leaves
          // that eye's value unset.
-         if(CctCheckBox.IsChecked == true && (bool)CctCheckBox.IsChecked) {
+         if(CctCheckBox.IsChecked == true) {
             if(Double.TryParse(LeftTextBox.Text, out cct)) {
                exportData.CCTLeft = cct;
             }
@@ -520,7 +520,7 @@ namespace Jalmebex.View {
       public ExportData GetExportData_GUI() {
          ExportData exportData = new ExportData();
          double cct;
-         if(CctCheckBox.IsChecked == true && (bool)CctCheckBox.IsChecked) {
+         if(CctCheckBox.IsChecked == true) {
             if(Double.TryParse(LeftTextBox.Text, out cct)) {
                exportData.CCTLeft = cct;
             }
