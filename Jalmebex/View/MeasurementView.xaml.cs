@@ -43,7 +43,7 @@ namespace Jalmebex.View {
          stateHandler.Add(StateCode.PatientChanged, OnPatientChanged);
          stateHandler.Add(StateCode.MEASUREMENT_OPEN_IN_VIEW, e => UpdatePrintPanel());
          StateEventControl.StateEvent += (object s, StateEventArgs e) => { stateHandler.Execute(e); };
-         localizer.PropertyChanged += (s, e) => Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action((() => UpdatePrintPanel())));
+         localizer.PropertyChanged += (s, e) => Dispatcher.BeginInvoke(DispatcherPriority.Normal, new Action(() => UpdatePrintPanel()));
          handler = new ReportHandler(MeasurementList);
          // When the linked system forces patient matching, the list is not filled here; Init is
          // internal so it can be called once the external system is ready.
