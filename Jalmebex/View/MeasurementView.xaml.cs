@@ -96,8 +96,8 @@ namespace Jalmebex.View {
       }
 
       private void SetCCTValuesVisible() {
-         bool ccT = Properties.Settings.Default.CCTValues;
-         if (ccT) {
+         bool cctValues = Properties.Settings.Default.CCTValues;
+         if (cctValues) {
             CornealLabel.Visibility = System.Windows.Visibility.Visible;
             RightLabel.Visibility = System.Windows.Visibility.Visible;
             RightTextBox.Visibility = System.Windows.Visibility.Visible;
