@@ -34,11 +34,11 @@ namespace Jalmebex.View.Controls
             Enumerable.Range(0, Count).Select(i => NewLine(i)).ToList().ForEach((line) => { LineCanvas.Children.Add(line); });
         }
 
-        private Line NewLine(int count)
+        private Line NewLine(int index)
         {
             // The lines sit 3 units apart and are 2 units thick, so 5 lines span x from 0 to 12.
             // The brush must be a resource in scope, or FindResource throws.
-            return new Line { Y1 = 0, Y2 = 8, X1 = count * 3, X2 = count * 3, StrokeThickness = 2, Stroke = (Brush)FindResource("LevelLineColor") };
+            return new Line { Y1 = 0, Y2 = 8, X1 = index * 3, X2 = index * 3, StrokeThickness = 2, Stroke = (Brush)FindResource("LevelLineColor") };
         }
     }
 }
