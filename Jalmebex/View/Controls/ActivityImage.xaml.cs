@@ -29,7 +29,7 @@ namespace Jalmebex.View.Controls
             timer = new Timer(Tick, null, 0, 80);
         }
 
-        private void Tick(object aNull)
+        private void Tick(object state)
         {
             // Timer callbacks run off the UI thread, so frame changes go through the dispatcher.
             Dispatcher.BeginInvoke(System.Windows.Threading.DispatcherPriority.Normal, new Action(() =>
