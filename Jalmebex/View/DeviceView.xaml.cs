@@ -40,8 +40,8 @@ namespace Jalmebex.View
         /// </summary>
         private void OnTonometerNotRegistered(StateEventArgs e)
         {
-            var dd = Session.Instance.Model.ConnectedDevice.DeviceDescription;
-            if (dd.NotRegisteredLocally || !dd.RegistrationDataEntered)
+            var description = Session.Instance.Model.ConnectedDevice.DeviceDescription;
+            if (description.NotRegisteredLocally || !description.RegistrationDataEntered)
             {
                 this.DeviceMeasurementsPanel.Visibility = Visibility.Hidden;
             }
