@@ -194,10 +194,10 @@ namespace Jalmebex.View.Controls
 
         protected override void OnPreviewMouseLeftButtonDown(MouseButtonEventArgs e)
         {
-            HitTestResult tr = VisualTreeHelper.HitTest(this, e.GetPosition(this));
-            if (tr != null && tr.VisualHit is FrameworkElement)
+            HitTestResult hit = VisualTreeHelper.HitTest(this, e.GetPosition(this));
+            if (hit != null && hit.VisualHit is FrameworkElement)
             {
-                this.LatestMouseClickControl = Wpf.FindTemplatedParent<System.Windows.Controls.Control>(tr.VisualHit as FrameworkElement);
+                this.LatestMouseClickControl = Wpf.FindTemplatedParent<System.Windows.Controls.Control>(hit.VisualHit as FrameworkElement);
             }
             else
                 this.LatestMouseClickControl = Opt.make<System.Windows.Controls.Control>(null);
