@@ -28,11 +28,11 @@ namespace Jalmebex.View
 
         public long Id { get; set; }
 
-        public DeviceMeasurementList(long Id)
+        public DeviceMeasurementList(long id)
         {
             InitializeComponent();
 
-            this.Id = Id;                 
+            this.Id = id;                 
         }        
 
         public void Init(IEnumerable<TonometerMeasurementExt> measurements)
@@ -145,8 +145,8 @@ namespace Jalmebex.View
         {   
             // The Border's Tag is bound to the measurement Id in XAML; First throws if no occupied
             // measurement has that Id.
-            long Id = (long)(sender as Border).Tag;
-            return this.measurements.First(m => m.Id == Id);
+            long id = (long)(sender as Border).Tag;
+            return this.measurements.First(m => m.Id == id);
         } 
     }
 }
