@@ -94,8 +94,8 @@ namespace Jalmebex.View
         {
             // A copy is taken so the caller may pass this collection itself while items are
             // removed.
-            var l = measurements.ToList();
-            l.ForEach(m =>
+            var copy = measurements.ToList();
+            copy.ForEach(m =>
             {
                 m.IsInEditMode = false;
                 Remove(m); 
