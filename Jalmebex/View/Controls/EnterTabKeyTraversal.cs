@@ -72,7 +72,7 @@ namespace Jalmebex.View.Controls
         private static void HandleShiftTab( FrameworkElement ue, KeyEventArgs e)
         {
            // The event args are not used; direction alone decides the move.
-           FocusedLementHandling(ue, FocusNavigationDirection.Previous);
+           FocusedElementHandling(ue, FocusNavigationDirection.Previous);
         }
 
         /// <summary>
@@ -104,7 +104,7 @@ namespace Jalmebex.View.Controls
             selectedBox.IsDropDownOpen = false;
 
             //Move focus to next element.
-            FocusedLementHandling(selectedBox, dir);
+            FocusedElementHandling(selectedBox, dir);
         }
 
         /// <summary>
@@ -123,7 +123,7 @@ namespace Jalmebex.View.Controls
         /// </summary>
         private static void HandleTab(FrameworkElement ue, KeyEventArgs e)
         {
-            FocusedLementHandling(ue, FocusNavigationDirection.Next);
+            FocusedElementHandling(ue, FocusNavigationDirection.Next);
         }
 
         /// <summary>
@@ -167,9 +167,9 @@ namespace Jalmebex.View.Controls
         }
 
         /// <summary>
-        /// FocusedLementHandling
+        /// FocusedElementHandling
         /// </summary>
-        private static void FocusedLementHandling(FrameworkElement ue, FocusNavigationDirection dir)
+        private static void FocusedElementHandling(FrameworkElement ue, FocusNavigationDirection dir)
         {
             //If select ComboBox, Close and move focus to next element.
             if (ue is ComboBoxItem)
