@@ -28,7 +28,7 @@ namespace Jalmebex.View.Controls
             : base()
         {
             stateHandler = new StateHandler<StateEventArgs>(this);
-            stateHandler.Add(StateCode.MeasurementsUnselected, OnMeasuremenClearSelection);
+            stateHandler.Add(StateCode.MeasurementsUnselected, OnMeasurementClearSelection);
             stateHandler.Add(StateCode.Change_to_viewmode, OnMeasurementCloseEditMode);
             stateHandler.Add(StateCode.LanguageChanged, OnMeasurementListRegenerate);
 
@@ -79,7 +79,7 @@ namespace Jalmebex.View.Controls
             }
         }
 
-        private void OnMeasuremenClearSelection(StateEventArgs args)
+        private void OnMeasurementClearSelection(StateEventArgs args)
         {
             LatestMouseClickControl = Opt.make<System.Windows.Controls.Control>(null);
             ClearSelection();
